@@ -1,0 +1,27 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace NorneRio.Views
+{
+    public partial class VipComfirmBox : Window
+    {
+        public VipComfirmBox(string text)
+        {
+            this.InitializeComponent();
+
+            this.message.Text = text;
+        }
+
+        private void Vip_Button_Click(object sender, RoutedEventArgs e)
+        {
+            this.DialogResult = true;
+            this.Close();
+        }
+
+        private void Continue_Button_Click(object sender, RoutedEventArgs e)
+        {
+            this.DialogResult = false;
+            this.Close();
+        }
+    }
+}
