@@ -8,7 +8,6 @@ using Newtonsoft.Json.Linq;
 using Aspose.Slides;
 using Aspose.Cells;
 using Aspose.Pdf;
-using Microsoft.WindowsAPICodePack.Taskbar;
 
 namespace NorneRio.Views
 {

@@ -1,0 +1,8 @@
+using System.Windows.Controls;
+
+namespace UserTools
+{
+    public class ImageButton : Button
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace NorneRio.Class
+{
+    public class UserTask
+    {
+        public int taskID;
+    }
+}
