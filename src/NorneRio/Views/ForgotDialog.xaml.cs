@@ -93,7 +93,7 @@ namespace NorneRio.Views
             timer.Enabled = true;
 
             HttpClient client = new HttpClient();
-            String url = "https://www.service.example/v1/smsnotify/register/" + account;
+            String url = HttpClient.NOTIFY_FORGOT + "/" + account;
             String error = null;
             int status = client.Get(url, out error);
             switch (status)
@@ -186,7 +186,7 @@ namespace NorneRio.Views
 
             HttpClient client = new HttpClient();
             String error = null;
-            int status = client.Post("https://www.service.example/v1/forgot", source, out error);
+            int status = client.Post(HttpClient.FORGOT_URL, source, out error);
             switch (status)
             {
                 case 200:

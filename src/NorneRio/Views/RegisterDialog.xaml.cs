@@ -100,7 +100,7 @@ namespace NorneRio.Views
             this.timer.Enabled = true;
 
             HttpClient http_client = new HttpClient();
-            string url = String.Format("https://www.converter.example/v1/smsnotify/register/{0}", account);
+            string url = HttpClient.NOTIFY_REGISTER + "/" + account;
 
             string result = "";
 
@@ -201,7 +201,7 @@ namespace NorneRio.Views
 
             String result;
 
-            int httpcode = http_client.Post("https://www.converter.example/v1/register",post_params, out result);
+            int httpcode = http_client.Post(HttpClient.REGISTER_URL,post_params, out result);
 
             if (httpcode == 404)
             {
