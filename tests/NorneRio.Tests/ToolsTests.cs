@@ -24,6 +24,22 @@ namespace NorneRio.Tests
             Assert.Equal("/tmp/second", config.GetValue(key));
         }
 
+        [Fact]
+        public void UserIsSignedInOnceTheServerGaveAnId()
+        {
+            UserManager user = UserManager.GetInstance();
+            Assert.False(user.isLogin());
+            user.id = 3;
+            try
+            {
+                Assert.True(user.isLogin());
+            }
+            finally
+            {
+                user.id = 0;
+            }
+        }
+
         [Theory]
         [InlineData(1023, "1023.00 B")]
         [InlineData(1024, "1.00 K")]
