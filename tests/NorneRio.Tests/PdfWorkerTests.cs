@@ -1,6 +1,9 @@
+using System;
 using System.IO;
+using System.Linq;
 using NorneRio.Class;
 using NorneRio.Views;
+using SkiaSharp;
 using Xunit;
 
 namespace NorneRio.Tests
@@ -21,6 +24,126 @@ namespace NorneRio.Tests
             Assert.Equal(3, parts.Length);
             Assert.Equal(new[] { "Page 2", "Page 3", "Page 4", "Page 5", "Page 6" }, TestFiles.Texts(parts[0]));
             Assert.Single(TestFiles.Texts(parts[2]));
+        }
+
+        [Fact]
+        public void ExtractWritesTheWholeRangeForVip()
+        {
+            UserManager.GetInstance().isVipAvailable = 1;
+            try
+            {
+                using WorkDir dir = new WorkDir();
+                TestFiles.Pdf(dir.Input("report.pdf"), TestFiles.PageTexts(8));
+                PdfPageExtract view = new PdfPageExtract();
+
+                new PdfPageExtractUser(view, dir.File("report.pdf", 3, 7), dir.OutputDir);
+
+                Assert.True(view.WaitEnd());
+                Assert.Equal(dir.OutputDir + "\\report-提取.pdf", dir.Outputs().Single());
+                Assert.Equal(new[] { "Page 3", "Page 4", "Page 5", "Page 6", "Page 7" }, TestFiles.Texts(dir.Outputs()[0]));
+            }
+            finally
+            {
+                UserManager.GetInstance().isVipAvailable = 0;
+            }
+        }
+
+        [Fact]
+        public void ExtractGivesFreeUsersTheFirstThreePagesOfTheRange()
+        {
+            using WorkDir dir = new WorkDir();
+            TestFiles.Pdf(dir.Input("report.pdf"), TestFiles.PageTexts(8));
+            PdfPageExtract view = new PdfPageExtract();
+
+            new PdfPageExtractUser(view, dir.File("report.pdf", 3, 7), dir.OutputDir);
+
+            Assert.True(view.WaitEnd());
+            Assert.Equal(new[] { "Page 3", "Page 4", "Page 5" }, TestFiles.Texts(dir.Outputs().Single()));
+        }
+
+        [Fact]
+        public void EncryptedOutputNeedsThePasswordAndDecryptedOutputDoesNot()
+        {
+            using WorkDir dir = new WorkDir();
+            TestFiles.Pdf(dir.Input("report.pdf"), TestFiles.PageTexts(2));
+            PdfEncrypt encryptView = new PdfEncrypt();
+
+            new PdfEncryptUser(encryptView, dir.File("report.pdf", 1, 2), dir.OutputDir, "0000");
+
+            Assert.True(encryptView.WaitEnd());
+            string encrypted = dir.Outputs().Single();
+            Assert.Equal(dir.OutputDir + "\\report-加密.pdf", encrypted);
+            Assert.ThrowsAny<Exception>(() => TestFiles.Texts(encrypted));
+            Assert.Equal(TestFiles.PageTexts(2), TestFiles.Texts(encrypted, "0000"));
+
+            File.Copy(encrypted, dir.Input("locked.pdf"));
+            PdfDecrypt decryptView = new PdfDecrypt();
+            new PdfDecryptUser(decryptView, dir.File("locked.pdf", 1, 2), dir.OutputDir, "0000");
+
+            Assert.True(decryptView.WaitEnd());
+            Assert.Equal(TestFiles.PageTexts(2), TestFiles.Texts(dir.OutputDir + "\\locked-解密.pdf"));
+        }
+
+        [Fact]
+        public void DecryptWithAWrongPasswordFails()
+        {
+            using WorkDir dir = new WorkDir();
+            TestFiles.Pdf(dir.Input("report.pdf"), "Page 1");
+            Aspose.Pdf.Document pdf = new Aspose.Pdf.Document(dir.Input("report.pdf"));
+            pdf.Encrypt("right", "right", Aspose.Pdf.Permissions.PrintDocument, Aspose.Pdf.CryptoAlgorithm.AESx128);
+            pdf.Save(dir.Input("locked.pdf"));
+            PdfDecrypt view = new PdfDecrypt();
+
+            new PdfDecryptUser(view, dir.File("locked.pdf", 1, 1, seq: 4), dir.OutputDir, "wrong");
+
+            Assert.False(view.WaitEnd());
+            Assert.Equal(new[] { 4 }, view.failed);
+            Assert.Empty(dir.Outputs());
+        }
+
+        [Fact]
+        public void WatermarkIsOnEveryPageOfTheRangeAtTheChosenCorner()
+        {
+            using WorkDir dir = new WorkDir();
+            TestFiles.Pdf(dir.Input("report.pdf"), TestFiles.PageTexts(5));
+            PdfWatermark view = new PdfWatermark { watermarkStr = "NorneRio mark", pos = 4 };
+
+            new PdfWatermarkUser(view, dir.File("report.pdf", 2, 4), dir.OutputDir);
+
+            Assert.True(view.WaitEnd());
+            string marked = dir.Outputs().Single();
+            Assert.Equal(dir.OutputDir + "\\report-水印.pdf", marked);
+            string[] texts = TestFiles.Texts(marked);
+            Assert.Equal(3, texts.Length);
+            Assert.All(texts, text => Assert.Contains("NorneRio mark", text));
+            using var doc = UglyToad.PdfPig.PdfDocument.Open(marked);
+            var page = doc.GetPage(1);
+            var mark = page.Letters.Where(l => l.StartBaseLine.Y < page.Height / 2).ToArray();
+            Assert.Equal("NorneRio mark", string.Concat(mark.Select(l => l.Value)));
+            Assert.True(mark.Min(l => l.StartBaseLine.X) > page.Width / 2);
+        }
+
+        [Fact]
+        public void ImagesBecomeOnePdfEachWithOnePageHoldingTheImage()
+        {
+            using WorkDir dir = new WorkDir();
+            File.WriteAllBytes(dir.Input("photo.png"), TestFiles.Png(120, 80));
+            using (SKBitmap bitmap = SKBitmap.Decode(TestFiles.Png(120, 80)))
+            using (SKData jpeg = bitmap.Encode(SKEncodedImageFormat.Jpeg, 90))
+                File.WriteAllBytes(dir.Input("scan.jpg"), jpeg.ToArray());
+            ImageToPdf view = new ImageToPdf();
+
+            new ImageConvertPdf(view, dir.File("photo.png", 0, 0, seq: 0), dir.OutputDir);
+            new ImageConvertPdf(view, dir.File("scan.jpg", 0, 0, seq: 1), dir.OutputDir);
+
+            Assert.True(view.WaitEnd() && view.WaitEnd());
+            Assert.Equal(new[] { dir.OutputDir + "\\photo.pdf", dir.OutputDir + "\\scan.pdf" }, dir.Outputs());
+            foreach (string pdf in dir.Outputs())
+            {
+                using var doc = UglyToad.PdfPig.PdfDocument.Open(pdf);
+                Assert.Equal(1, doc.NumberOfPages);
+                Assert.Single(doc.GetPage(1).GetImages());
+            }
         }
     }
 }
