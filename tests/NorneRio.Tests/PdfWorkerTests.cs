@@ -102,7 +102,7 @@ namespace NorneRio.Tests
         }
 
         [Fact]
-        public void WatermarkIsOnEveryPageOfTheRangeAtTheChosenCorner()
+        public void WatermarkIsOnEveryPageOfTheRangeAtTheChosenCornerOfTheWholeDocument()
         {
             using WorkDir dir = new WorkDir();
             TestFiles.Pdf(dir.Input("report.pdf"), TestFiles.PageTexts(5));
@@ -114,10 +114,11 @@ namespace NorneRio.Tests
             string marked = dir.Outputs().Single();
             Assert.Equal(dir.OutputDir + "\\report-水印.pdf", marked);
             string[] texts = TestFiles.Texts(marked);
-            Assert.Equal(3, texts.Length);
-            Assert.All(texts, text => Assert.Contains("NorneRio mark", text));
+            Assert.Equal(5, texts.Length);
+            Assert.DoesNotContain("NorneRio mark", texts[0]);
+            Assert.All(texts[1..4], text => Assert.Contains("NorneRio mark", text));
             using var doc = UglyToad.PdfPig.PdfDocument.Open(marked);
-            var page = doc.GetPage(1);
+            var page = doc.GetPage(2);
             var mark = page.Letters.Where(l => l.StartBaseLine.Y < page.Height / 2).ToArray();
             Assert.Equal("NorneRio mark", string.Concat(mark.Select(l => l.Value)));
             Assert.True(mark.Min(l => l.StartBaseLine.X) > page.Width / 2);

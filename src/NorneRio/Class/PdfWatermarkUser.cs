@@ -56,13 +56,11 @@ namespace NorneRio.Class
 
                 //所选页码范围内每一页加上水印
                 Document pdf = new Document(fullpath);
-                Document markDoc = new Document();
                 for (int i = fileInfo.startPage; i <= fileInfo.endPage; i++)
                 {
-                    markDoc.Pages.Add(pdf.Pages[i]).AddStamp(stamp);
+                    pdf.Pages[i].AddStamp(stamp);
                 }
-                markDoc.Save(outputDir + @"\" + filename + "-水印.pdf");
-                markDoc.Dispose();
+                pdf.Save(outputDir + @"\" + filename + "-水印.pdf");
                 pdf.Dispose();
             }
             catch (Exception ex)
