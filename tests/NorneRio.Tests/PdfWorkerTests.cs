@@ -129,13 +129,12 @@ namespace NorneRio.Tests
         {
             using WorkDir dir = new WorkDir();
             File.WriteAllBytes(dir.Input("photo.png"), TestFiles.Png(120, 80));
-            using (SKBitmap bitmap = SKBitmap.Decode(TestFiles.Png(120, 80)))
-            using (SKData jpeg = bitmap.Encode(SKEncodedImageFormat.Jpeg, 90))
-                File.WriteAllBytes(dir.Input("scan.jpg"), jpeg.ToArray());
+            using (var tiff = SixLabors.ImageSharp.Image.Load(TestFiles.Png(120, 80)))
+                SixLabors.ImageSharp.ImageExtensions.SaveAsTiff(tiff, dir.Input("scan.tiff"));
             ImageToPdf view = new ImageToPdf();
 
             new ImageConvertPdf(view, dir.File("photo.png", 0, 0, seq: 0), dir.OutputDir);
-            new ImageConvertPdf(view, dir.File("scan.jpg", 0, 0, seq: 1), dir.OutputDir);
+            new ImageConvertPdf(view, dir.File("scan.tiff", 0, 0, seq: 1), dir.OutputDir);
 
             Assert.True(view.WaitEnd() && view.WaitEnd());
             Assert.Equal(new[] { dir.OutputDir + "\\photo.pdf", dir.OutputDir + "\\scan.pdf" }, dir.Outputs());

@@ -2,6 +2,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
 using PdfSharp.Drawing;
 using PdfSharp.Pdf;
 
@@ -123,12 +124,30 @@ namespace Aspose.Pdf
 
         internal override double Draw(XGraphics gfx, double left, double top, double width, double height)
         {
-            using (XImage image = XImage.FromFile(File))
+            using (XImage image = XImage.FromStream(Open(File)))
             {
                 double scale = Math.Min(1, Math.Min(width / image.PointWidth, height / image.PointHeight));
                 gfx.DrawImage(image, left, top, image.PointWidth * scale, image.PointHeight * scale);
                 return image.PointHeight * scale;
             }
+        }
+
+        // PDFsharp reads png, jpeg and bmp; a tiff or emf is turned into png first.
+        private static Stream Open(string file)
+        {
+            string extension = Path.GetExtension(file).ToLowerInvariant();
+            if (extension != ".tiff" && extension != ".tif" && extension != ".emf")
+                return System.IO.File.OpenRead(file);
+            MemoryStream png = new MemoryStream();
+#if NETFRAMEWORK
+            using (System.Drawing.Image image = System.Drawing.Image.FromFile(file))
+                image.Save(png, System.Drawing.Imaging.ImageFormat.Png);
+#else
+            using (SixLabors.ImageSharp.Image image = SixLabors.ImageSharp.Image.Load(file))
+                SixLabors.ImageSharp.ImageExtensions.SaveAsPng(image, png);
+#endif
+            png.Position = 0;
+            return png;
         }
     }
 }
