@@ -104,7 +104,7 @@ namespace NorneRio.Class
                     Workbook_New.Save(outputDir + @"\" + to, Aspose.Cells.SaveFormat.Pdf);
                     wkb.Dispose();
                     Workbook_New.Dispose();
-                    stream.Dispose();
+                    stream?.Dispose();
                 }
                 else if ("ppt" == format || "pptx" == format)
                 {
@@ -133,7 +133,7 @@ namespace NorneRio.Class
                     pptPresentation.Save(outputDir + @"\" + to, Aspose.Slides.Export.SaveFormat.Pdf);
                     pptPre.Dispose();
                     pptPresentation.Dispose();
-                    stream.Dispose();
+                    stream?.Dispose();
                 }
             }
             catch (Exception ex)

@@ -127,7 +127,7 @@ namespace NorneRio.Views
                     taskList.Clear();
                     MergeUIConvertFinsh();
                     destDoc.Dispose();
-                    stream.Dispose();
+                    stream?.Dispose();
                 }
             }
         }
