@@ -32,6 +32,21 @@ namespace Aspose.Slides
         public Presentation(string file)
         {
             Slides = new SlideCollection();
+            try
+            {
+                Read(file);
+            }
+            catch (Exception ex)
+            {
+                // 读不了的文件 (如旧版二进制 .ppt) 计为一张幻灯片, 取幻灯片时报错, 转换失败
+                Slides.unreadable = new NotSupportedException("无法读取演示文稿: " + file, ex);
+                Slides.slides.Clear();
+                Slides.slides.Add(new Slide(new List<string>()));
+            }
+        }
+
+        private void Read(string file)
+        {
             using (PresentationDocument pptx = PresentationDocument.Open(file, false))
             {
                 PresentationPart part = pptx.PresentationPart;
@@ -59,6 +74,7 @@ namespace Aspose.Slides
     public class SlideCollection
     {
         internal readonly List<Slide> slides = new List<Slide>();
+        internal Exception unreadable;
 
         internal SlideCollection()
         {
@@ -72,7 +88,12 @@ namespace Aspose.Slides
         // 从0开始
         public Slide this[int index]
         {
-            get { return slides[index]; }
+            get
+            {
+                if (unreadable != null)
+                    throw unreadable;
+                return slides[index];
+            }
         }
 
         public void RemoveAt(int index)

@@ -1,5 +1,6 @@
 // Stand-in for Aspose.Words (a paid library that is not served): only the members NorneRio calls. A docx is read
 // through DocumentFormat.OpenXml as paragraphs of text on the pages that the file's own page breaks mark; saved as PDF.
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -34,6 +35,7 @@ namespace Aspose.Words
         private readonly List<List<string>> pages = new List<List<string>>();
         // 读文件时: 当前页自上次分页以来还没有文字
         private bool blank;
+        private readonly Exception unreadable;
 
         // 新文档: 一页, 一个空段落
         public Document()
@@ -45,6 +47,21 @@ namespace Aspose.Words
         // 段前分页 w:pageBreakBefore, 分节符 (continuous/nextColumn 除外) 和 Word 上次排版记下的
         // w:lastRenderedPageBreak (这三种仅在本页已有文字时另起一页, 以免与分页符重复).
         public Document(string fileName)
+        {
+            try
+            {
+                Read(fileName);
+            }
+            catch (Exception ex)
+            {
+                // 读不了的文件 (如旧版二进制 .doc) 计为一页, 取页时报错, 转换失败
+                unreadable = new NotSupportedException("无法读取文档: " + fileName, ex);
+                pages.Clear();
+                pages.Add(new List<string>());
+            }
+        }
+
+        private void Read(string fileName)
         {
             using (WordprocessingDocument word = WordprocessingDocument.Open(fileName, false))
             {
@@ -116,6 +133,8 @@ namespace Aspose.Words
         // 页码从0开始
         public Document ExtractPages(int index, int count)
         {
+            if (unreadable != null)
+                throw unreadable;
             return new Document(pages.GetRange(index, count));
         }
 
