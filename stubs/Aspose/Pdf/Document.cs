@@ -29,6 +29,7 @@ namespace Aspose.Pdf
         private byte[] source;
         private readonly string password;
         private PdfDocument importView;
+        private byte[] saved;
 
         public PageCollection Pages { get; private set; }
 
@@ -78,11 +79,16 @@ namespace Aspose.Pdf
         }
 
         // The document's bytes as they stand now, for the readers (PdfPig, PDFium) that work on a copy.
+        // PDFsharp saves a document only once (it cannot change after that): later calls give the same bytes.
         internal byte[] ToBytes()
         {
-            MemoryStream stream = new MemoryStream();
-            Save(stream);
-            return stream.ToArray();
+            if (saved == null)
+            {
+                MemoryStream stream = new MemoryStream();
+                Save(stream);
+                saved = stream.ToArray();
+            }
+            return saved;
         }
 
         public void Encrypt(string userPassword, string ownerPassword, Permissions permissions, CryptoAlgorithm cryptoAlgorithm)

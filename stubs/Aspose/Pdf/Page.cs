@@ -123,7 +123,7 @@ namespace Aspose.Pdf
 
         internal override double Draw(XGraphics gfx, double left, double top, double width, double height)
         {
-            using (XImage image = XImage.FromFile(File))
+            using (PdfSharp.Drawing.XImage image = PdfSharp.Drawing.XImage.FromFile(File))
             {
                 double scale = Math.Min(1, Math.Min(width / image.PointWidth, height / image.PointHeight));
                 gfx.DrawImage(image, left, top, image.PointWidth * scale, image.PointHeight * scale);
