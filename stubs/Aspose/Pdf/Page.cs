@@ -124,7 +124,7 @@ namespace Aspose.Pdf
 
         internal override double Draw(XGraphics gfx, double left, double top, double width, double height)
         {
-            using (XImage image = XImage.FromStream(Open(File)))
+            using (PdfSharp.Drawing.XImage image = PdfSharp.Drawing.XImage.FromStream(Open(File)))
             {
                 double scale = Math.Min(1, Math.Min(width / image.PointWidth, height / image.PointHeight));
                 gfx.DrawImage(image, left, top, image.PointWidth * scale, image.PointHeight * scale);
