@@ -17,9 +17,9 @@ namespace NorneRio.Tests
     public class ConvertFileTests
     {
         [Theory]
-        [InlineData("docx")]
+        [InlineData("doc")]
         [InlineData("xlsx")]
-        [InlineData("pptx")]
+        [InlineData("ppt")]
         [InlineData("txt")]
         [InlineData("html")]
         public void ConvertWritesTheRangesTextInTheChosenFormat(string format)
@@ -39,19 +39,6 @@ namespace NorneRio.Tests
         public void FreeUserGetsOnlyTheFirstThreePagesOfTheRange()
         {
             Assert.Equal(new[] { "Page 1", "Page 2", "Page 3" }, ConvertedLines("txt", 1, 4));
-        }
-
-        [Fact]
-        public void PptFailsForAsposePdfWritesNoLegacyPpt()
-        {
-            using WorkDir dir = new WorkDir();
-            TestFiles.Pdf(dir.Input("report.pdf"), TestFiles.PageTexts(4));
-            PdfToFile view = new PdfToFile();
-
-            new PdfConvertFile(view, dir.File("report.pdf", 1, 4), dir.OutputDir, "ppt");
-
-            Assert.False(view.WaitEnd());
-            Assert.Empty(dir.Outputs());
         }
 
         // Converts pages startPage..endPage of a four-page PDF ("Page N" on page N); the text lines of the one file written.
@@ -74,7 +61,7 @@ namespace NorneRio.Tests
         {
             switch (format)
             {
-                case "docx":
+                case "doc":
                     using (WordprocessingDocument word = WordprocessingDocument.Open(path, false))
                         return word.MainDocumentPart.Document.Body.Elements<W.Paragraph>().Select(p => p.InnerText).Where(t => t != "").ToArray();
                 case "xlsx":
@@ -84,7 +71,7 @@ namespace NorneRio.Tests
                         return Enumerable.Range(0, workbook.NumberOfSheets)
                             .SelectMany(i => workbook.GetSheetAt(i).Cast<IRow>().Select(row => row.GetCell(0).StringCellValue)).ToArray();
                     }
-                case "pptx":
+                case "ppt":
                     using (PresentationDocument pptx = PresentationDocument.Open(path, false))
                     {
                         PresentationPart part = pptx.PresentationPart;

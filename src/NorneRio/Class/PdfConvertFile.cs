@@ -66,7 +66,7 @@ namespace NorneRio.Class
                 {
                     rangeDoc.Save(to, new ExcelSaveOptions { Format = ExcelSaveOptions.ExcelFormat.XLSX });
                 }
-                else if ("pptx" == docFormat)
+                else if ("ppt" == docFormat || "pptx" == docFormat)
                 {
                     rangeDoc.Save(to, SaveFormat.Pptx);
                 }
@@ -82,7 +82,6 @@ namespace NorneRio.Class
                 }
                 else
                 {
-                    //Aspose.Pdf不能保存为旧版ppt
                     throw new NotSupportedException("不支持的格式: " + docFormat);
                 }
                 rangeDoc.Dispose();

@@ -39,11 +39,12 @@ namespace Aspose.Pdf
 
     public partial class Document
     {
-        // 旧版二进制doc没有可用的开源写法, 转换失败
+        // 旧版二进制doc没有可用的开源写法: 写成Word能打开的docx内容
         public void Save(string outputFileName, SaveFormat format)
         {
             switch (format)
             {
+                case SaveFormat.Doc:
                 case SaveFormat.DocX:
                     SaveDocx(outputFileName, TextAbsorber.PageLines(this));
                     break;
