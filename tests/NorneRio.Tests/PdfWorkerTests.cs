@@ -73,7 +73,7 @@ namespace NorneRio.Tests
             Assert.True(encryptView.WaitEnd());
             string encrypted = dir.Outputs().Single();
             Assert.Equal(dir.OutputDir + "\\report-加密.pdf", encrypted);
-            Assert.ThrowsAny<Exception>(() => TestFiles.Texts(encrypted));
+            Assert.Throws<Aspose.Pdf.InvalidPasswordException>(() => new Aspose.Pdf.Document(encrypted));
             Assert.Equal(TestFiles.PageTexts(2), TestFiles.Texts(encrypted, "0000"));
 
             File.Copy(encrypted, dir.Input("locked.pdf"));
