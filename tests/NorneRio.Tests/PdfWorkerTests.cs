@@ -84,21 +84,43 @@ namespace NorneRio.Tests
             Assert.Equal(TestFiles.PageTexts(2), TestFiles.Texts(dir.OutputDir + "\\locked-解密.pdf"));
         }
 
+        // A PDF locked the way other programs lock it: an open (user) password and another owner password.
+        private static void Lock(string path, string userPassword)
+        {
+            TestFiles.Pdf(path + ".plain", TestFiles.PageTexts(2));
+            Aspose.Pdf.Document pdf = new Aspose.Pdf.Document(path + ".plain");
+            pdf.Encrypt(userPassword, "owner", Aspose.Pdf.Permissions.PrintDocument, Aspose.Pdf.CryptoAlgorithm.AESx128);
+            pdf.Save(path);
+        }
+
         [Fact]
-        public void DecryptWithAWrongPasswordFails()
+        public void DecryptFailsWithAWrongPasswordAndWorksWithTheOneThatOpensTheFile()
         {
             using WorkDir dir = new WorkDir();
-            TestFiles.Pdf(dir.Input("report.pdf"), "Page 1");
-            Aspose.Pdf.Document pdf = new Aspose.Pdf.Document(dir.Input("report.pdf"));
-            pdf.Encrypt("right", "right", Aspose.Pdf.Permissions.PrintDocument, Aspose.Pdf.CryptoAlgorithm.AESx128);
-            pdf.Save(dir.Input("locked.pdf"));
-            PdfDecrypt view = new PdfDecrypt();
+            Lock(dir.Input("locked.pdf"), "open");
+            PdfDecrypt wrong = new PdfDecrypt(), right = new PdfDecrypt();
 
-            new PdfDecryptUser(view, dir.File("locked.pdf", 1, 1, seq: 4), dir.OutputDir, "wrong");
-
-            Assert.False(view.WaitEnd());
-            Assert.Equal(new[] { 4 }, view.failed);
+            new PdfDecryptUser(wrong, dir.File("locked.pdf", 1, 2, seq: 4), dir.OutputDir, "wrong");
+            Assert.False(wrong.WaitEnd());
+            Assert.Equal(new[] { 4 }, wrong.failed);
             Assert.Empty(dir.Outputs());
+
+            new PdfDecryptUser(right, dir.File("locked.pdf", 1, 2), dir.OutputDir, "open");
+            Assert.True(right.WaitEnd());
+            Assert.Equal(TestFiles.PageTexts(2), TestFiles.Texts(dir.OutputDir + "\\locked-解密.pdf"));
+        }
+
+        [Fact]
+        public void APdfRestrictedByAnOwnerPasswordAloneIsWorkedOnWithoutOne()
+        {
+            using WorkDir dir = new WorkDir();
+            Lock(dir.Input("restricted.pdf"), "");
+            PdfSplit view = new PdfSplit();
+
+            new PdfSplitUser(view, dir.File("restricted.pdf", 1, 2), dir.OutputDir, 1);
+
+            Assert.True(view.WaitEnd());
+            Assert.Equal(new[] { "Page 1" }, TestFiles.Texts(dir.Outputs()[0]));
         }
 
         [Fact]

@@ -49,7 +49,18 @@ namespace Aspose.Pdf
             Fonts.Setup();
             source = File.ReadAllBytes(filename);
             this.password = password;
-            pdf = Open(PdfDocumentOpenMode.Modify);
+            try
+            {
+                pdf = Open(PdfDocumentOpenMode.Modify);
+            }
+            catch (InvalidPasswordException)
+            {
+                // PDFsharp changes a protected document only with its owner password; with none, or with the password
+                // that opens it, the pages are read and copied into a new document.
+                pdf = new PdfDocument();
+                foreach (PdfPage page in ImportView().Pages)
+                    pdf.AddPage(page);
+            }
             Pages = new PageCollection(this);
         }
 
