@@ -40,6 +40,21 @@ namespace Aspose.Cells
         public Workbook(string file)
         {
             Worksheets = new WorksheetCollection();
+            try
+            {
+                Read(file);
+            }
+            catch (Exception ex)
+            {
+                // 读不了的文件计为一个工作表, 取工作表时报错, 转换失败
+                Worksheets.unreadable = new NotSupportedException("无法读取工作簿: " + file, ex);
+                Worksheets.sheets.Clear();
+                Worksheets.Insert(0, SheetType.Worksheet);
+            }
+        }
+
+        private void Read(string file)
+        {
             using (FileStream stream = File.OpenRead(file))
             {
                 IWorkbook workbook = WorkbookFactory.Create(stream);
@@ -79,6 +94,7 @@ namespace Aspose.Cells
     public class WorksheetCollection
     {
         internal readonly List<Worksheet> sheets = new List<Worksheet>();
+        internal Exception unreadable;
 
         internal WorksheetCollection()
         {
@@ -91,7 +107,12 @@ namespace Aspose.Cells
 
         public Worksheet this[int index]
         {
-            get { return sheets[index]; }
+            get
+            {
+                if (unreadable != null)
+                    throw unreadable;
+                return sheets[index];
+            }
         }
 
         public void RemoveAt(int index)
