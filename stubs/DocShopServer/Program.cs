@@ -124,7 +124,7 @@ app.MapPost("/alipay_query_order", () => Results.Json(new { status = false }));
 app.MapGet("/v1/upgrade_check", () => Results.Json(new
 {
     ret = 0,
-    data = new { version, url = installerName is null ? "" : $"http://www.docshop.example/download/{Uri.EscapeDataString(installerName)}" }
+    data = new { version, url = installerName is null ? "" : $"https://www.docshop.example/download/{Uri.EscapeDataString(installerName)}" }
 }));
 
 app.MapGet("/download/{name}", (string name) =>

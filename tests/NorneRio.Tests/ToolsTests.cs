@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Text;
 using System.Threading.Tasks;
 using NorneRio.Class;
@@ -86,6 +87,15 @@ namespace NorneRio.Tests
             Assert.Equal("{\"ret\":404}", postBody);
             server.Wait();
             listener.Stop();
+        }
+
+        [Fact]
+        public void ServerIsAskedOverHttpsOnly()
+        {
+            foreach (FieldInfo url in typeof(HttpClient).GetFields(BindingFlags.Public | BindingFlags.Static))
+            {
+                Assert.StartsWith("https://", (string)url.GetValue(null));
+            }
         }
 
         [Fact]

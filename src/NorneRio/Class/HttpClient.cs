@@ -9,17 +9,17 @@ namespace NorneRio.Class
 {
     class HttpClient
     {
-        public const String WEBSITE = "http://www.docshop.example";
-        public const String LOGIN_URL = "http://www.docshop.example/v1/login";
-        public const String WXAUTH_URL = "http://www.docshop.example/v1/wxauth";
-        public const String FEEDBACK_URL = "http://www.docshop.example/v1/feedback";
-        public const String REGISTER_URL = "http://www.docshop.example/v1/register";
-        public const String FORGOT_URL = "http://www.docshop.example/v1/forgot";
-        public const String NOTIFY_REGISTER = "http://www.docshop.example/v1/smsnotify/register";
-        public const String NOTIFY_FORGOT = "http://www.docshop.example/v1/smsnotify/forgot";
-        public const String UPGRADE_URL = "http://www.docshop.example/v1/upgrade_check";
-        public const String GETUSER_URL = "http://www.docshop.example/v1/user";
-        public const String ALIPAY_QUERY_ORDER = "http://www.docshop.example/alipay_query_order";
+        public const String WEBSITE = "https://www.docshop.example";
+        public const String LOGIN_URL = "https://www.docshop.example/v1/login";
+        public const String WXAUTH_URL = "https://www.docshop.example/v1/wxauth";
+        public const String FEEDBACK_URL = "https://www.docshop.example/v1/feedback";
+        public const String REGISTER_URL = "https://www.docshop.example/v1/register";
+        public const String FORGOT_URL = "https://www.docshop.example/v1/forgot";
+        public const String NOTIFY_REGISTER = "https://www.docshop.example/v1/smsnotify/register";
+        public const String NOTIFY_FORGOT = "https://www.docshop.example/v1/smsnotify/forgot";
+        public const String UPGRADE_URL = "https://www.docshop.example/v1/upgrade_check";
+        public const String GETUSER_URL = "https://www.docshop.example/v1/user";
+        public const String ALIPAY_QUERY_ORDER = "https://www.docshop.example/alipay_query_order";
 
         public int Get(String url, out String message)
         {

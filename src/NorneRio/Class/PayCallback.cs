@@ -24,7 +24,7 @@ namespace NorneRio.Class
             String data;
 
             String ts = FunctionTools.random();
-            String URI = "http://www.docshop.example/v1/user/";
+            String URI = "https://www.docshop.example/v1/user/";
             URI += String.Format("{0}?ts={1}", UserManager.GetInstance().id, ts);
             int ret = httpc.Get(URI, out data);
 

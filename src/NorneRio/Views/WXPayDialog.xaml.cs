@@ -28,7 +28,7 @@ namespace NorneRio.Views
             this.payInfo = payInfo;
 
             string ts = FunctionTools.random();
-            Uri URI = new Uri(String.Format("http://www.docshop.example/wxpay?id={0}&fee={1}&productID={2}&ts={3}", payInfo.id, payInfo.fee, payInfo.productID, ts));
+            Uri URI = new Uri(String.Format("https://www.docshop.example/wxpay?id={0}&fee={1}&productID={2}&ts={3}", payInfo.id, payInfo.fee, payInfo.productID, ts));
             ie.Navigate(URI);
             PayCallback payCallback = new PayCallback(mainWindow);
             ie.ObjectForScripting = payCallback;

@@ -29,7 +29,7 @@ namespace NorneRio.Views
 
                 HttpClient httpc = new HttpClient();
                 string data;
-                string URI = "http://www.docshop.example/alipay_query_order";
+                string URI = "https://www.docshop.example/alipay_query_order";
                 string js = "{\"outTradeNo\":\"" + payInfo.outTradeNo + "\"}";
 
                 int ret = httpc.Post(URI, js, out data);
@@ -42,7 +42,7 @@ namespace NorneRio.Views
                     if (Convert.ToBoolean(jo["status"]))
                     {
                         //重新查询用户信息
-                        URI = "http://www.docshop.example/v1/user/" + UserManager.GetInstance().id.ToString();
+                        URI = "https://www.docshop.example/v1/user/" + UserManager.GetInstance().id.ToString();
                         ret = httpc.Get(URI, out data);
                         if (404 == ret)
                             return;
@@ -85,7 +85,7 @@ namespace NorneRio.Views
             fee.Text = string.Format("{0}.00", payInfo.fee);
 
             string ts = FunctionTools.random();
-            Uri URI = new Uri(String.Format("http://www.docshop.example/alipay_qrcode?outTradeNo={0}&id={1}&fee={2}&productID={3}&ts={4}", payInfo.outTradeNo, payInfo.id, payInfo.fee, payInfo.productID, ts));
+            Uri URI = new Uri(String.Format("https://www.docshop.example/alipay_qrcode?outTradeNo={0}&id={1}&fee={2}&productID={3}&ts={4}", payInfo.outTradeNo, payInfo.id, payInfo.fee, payInfo.productID, ts));
             ie.Navigate(URI);
 
             Thread thread = new Thread(PayStatusThread);
