@@ -57,13 +57,16 @@ namespace NorneRio.Views {
         // 任务处理线程
         public void TaskThreadFunc() {
             while (true) {
+                Monitor.Enter(taskList);
                 if (taskList.Count == 0 || busyList.Count >= 3) {
+                    Monitor.Exit(taskList);
                     Thread.Sleep(1000);
                     continue;
                 }
 
                 // 开始进行转换
                 var task = taskList.First();
+                busyList.Add(task);
                 for (int i = 0; i < taskList.Count; i++) {
                     if (task.taskID == taskList[i].taskID) {
                         taskList.RemoveAt(i);
@@ -72,9 +75,9 @@ namespace NorneRio.Views {
                     }
                 }
                 var fileInfo = fileList[task.taskID];
+                Monitor.Exit(taskList);
                 var saveDir = ConfigTools.GetInstance().GetValue("Config.outputDir");
                 new PdfEncryptUser(this, fileInfo, saveDir, password);
-                busyList.Add(task);
             }
         }
 
@@ -199,12 +202,14 @@ namespace NorneRio.Views {
                 Loading.Visibility = Visibility.Hidden;
                 Failed.Visibility = Visibility.Hidden;
                 Success.Visibility = Visibility.Visible;
+                Monitor.Enter(taskList);
                 for (int i = 0; i < busyList.Count; i++) {
                     if (taskID == busyList[i].taskID) {
                         busyList.RemoveAt(i);
                         break;
                     }
                 }
+                Monitor.Exit(taskList);
                 System.Console.WriteLine("busyList size: " + busyList.Count);
             }
             if (taskList.Count == 0 && busyList.Count == 0) {
@@ -231,12 +236,14 @@ namespace NorneRio.Views {
                 Loading.Visibility = Visibility.Hidden;
                 Success.Visibility = Visibility.Hidden;
                 Failed.Visibility = Visibility.Visible;
+                Monitor.Enter(taskList);
                 for (int i = 0; i < busyList.Count; i++) {
                     if (taskID == busyList[i].taskID) {
                         busyList.RemoveAt(i);
                         break;
                     }
                 }
+                Monitor.Exit(taskList);
                 System.Console.WriteLine("busyList size: " + busyList.Count);
             }
             if (taskList.Count == 0 && busyList.Count == 0) {
@@ -285,8 +292,11 @@ namespace NorneRio.Views {
                     // 选出不同类型的文件
                     index = fileName.LastIndexOf('.');
                     if (fileName.Substring(index + 1).ToLower() == "pdf") {
-                        Aspose.Pdf.Document doc = new Aspose.Pdf.Document(item);
-                        totalPages = doc.Pages.Count;
+                        try {
+                            Aspose.Pdf.Document doc = new Aspose.Pdf.Document(item);
+                            totalPages = doc.Pages.Count;
+                        } catch (Exception) {
+                        }
                     }
 
                     string fileSize = FileTools.FileSizeFormat(FileTools.GetFileSize(item));
@@ -444,6 +454,7 @@ namespace NorneRio.Views {
 
                 ConvertBtn.IsEnabled = false;
 
+                Monitor.Enter(taskList);
                 for (int i = 0; i < listView.Items.Count; i++) {
                     UserFileInfo existItem = (UserFileInfo) listView.Items[i];
                     bool exist = false;
@@ -464,6 +475,7 @@ namespace NorneRio.Views {
                     }
 
                 }
+                Monitor.Exit(taskList);
             }
         }
 
@@ -488,8 +500,11 @@ namespace NorneRio.Views {
                 index = fileName.LastIndexOf('.');
                 if (fileName.Substring(index + 1).ToLower() == "pdf") {
                     count++;
-                    Aspose.Pdf.Document doc = new Aspose.Pdf.Document(item);
-                    totalPages = doc.Pages.Count();
+                    try {
+                        Aspose.Pdf.Document doc = new Aspose.Pdf.Document(item);
+                        totalPages = doc.Pages.Count();
+                    } catch (Exception) {
+                    }
 
                     string fileSize = FileTools.FileSizeFormat(FileTools.GetFileSize(item));
                     // 页码范围

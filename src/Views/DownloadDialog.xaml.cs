@@ -42,27 +42,33 @@ namespace NorneRio.Views
             long fileLength = webResponse.ContentLength;
 
             Stream httpStream = webResponse.GetResponseStream();
-            int pos = this.url.LastIndexOf('/');
-            string fileName = this.url.Substring(pos + 1);
+            string fileName = Path.GetFileName(new Uri(this.url).AbsolutePath);
             this.fullpath = this.saveDir + "\\" + fileName;
             Stream fileStream = new FileStream(this.fullpath, FileMode.Create);
 
             byte[] bytes = new byte[1024];
-            int length = httpStream.Read(bytes, 0, bytes.Length);
             int percent = 0;
-            while (length > 0)
+            try
             {
-                if (this.isExit == true)
+                int length = httpStream.Read(bytes, 0, bytes.Length);
+                while (length > 0)
                 {
-                    System.Console.WriteLine("000000000");
-                    return;
-                }
+                    if (this.isExit == true)
+                    {
+                        System.Console.WriteLine("000000000");
+                        return;
+                    }
 
-                fileStream.Write(bytes, 0, length);
-                downloadedLength += length;
-                length = httpStream.Read(bytes, 0, bytes.Length);
-                percent = (int)((float)downloadedLength / (float)fileLength * 100.0f);
-                this.Dispatcher.Invoke(new UpdateUIDownloadDelegate(this.DownloadAction), new Object[] { percent });
+                    fileStream.Write(bytes, 0, length);
+                    downloadedLength += length;
+                    length = httpStream.Read(bytes, 0, bytes.Length);
+                    percent = (int)((float)downloadedLength / (float)fileLength * 100.0f);
+                    this.Dispatcher.Invoke(new UpdateUIDownloadDelegate(this.DownloadAction), new Object[] { percent });
+                }
+            }
+            catch (Exception e)
+            {
+                System.Console.WriteLine("download http err: " + e.Message);
             }
 
             httpStream.Close();

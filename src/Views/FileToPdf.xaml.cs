@@ -68,14 +68,19 @@ namespace NorneRio.Views
         {
             while (true)
             {
+                Monitor.Enter(this.taskList);
                 if (this.taskList.Count == 0 || this.busyList.Count >= 3)
                 {
+                    Monitor.Exit(this.taskList);
                     Thread.Sleep(1000);
                     continue;
                 }
 
                 // 单次任务仅处理第一个
                 UserTask task = this.taskList.First();
+
+                // 任务塞到忙碌的队列
+                this.busyList.Add(task);
 
                 // 任务队列出队
                 for (int i = 0; i < this.taskList.Count; i++)
@@ -89,11 +94,9 @@ namespace NorneRio.Views
                 }
 
                 UserFileInfo fileInfo = this.fileList[task.taskID];
+                Monitor.Exit(this.taskList);
                 string outputDir = ConfigTools.GetInstance().GetValue("Config.outputDir");
                 FileConvertPdf fileConvertPdf = new FileConvertPdf(this, fileInfo, outputDir, docFormat);
-
-                // 任务塞到忙碌的队列
-                this.busyList.Add(task);
             }
         }
 
@@ -245,6 +248,7 @@ namespace NorneRio.Views
                 ConvertStatusSuccess.Visibility = Visibility.Visible;
 
                 // 任务完成,移除
+                Monitor.Enter(this.taskList);
                 for (int i = 0; i < this.busyList.Count; i++)
                 {
                     if (taskID == this.busyList[i].taskID)
@@ -253,6 +257,7 @@ namespace NorneRio.Views
                         break;
                     }
                 }
+                Monitor.Exit(this.taskList);
                 System.Console.WriteLine("busyList size: " + this.busyList.Count);
             }
 
@@ -287,6 +292,7 @@ namespace NorneRio.Views
                 ConvertStatusFailed.Visibility = Visibility.Visible;
 
                 // 任务完成,移除
+                Monitor.Enter(this.taskList);
                 for (int i = 0; i < this.busyList.Count; i++)
                 {
                     if (taskID == this.busyList[i].taskID)
@@ -295,6 +301,7 @@ namespace NorneRio.Views
                         break;
                     }
                 }
+                Monitor.Exit(this.taskList);
                 System.Console.WriteLine("busyList size: " + this.busyList.Count);
             }
 
@@ -430,8 +437,14 @@ namespace NorneRio.Views
                         Aspose.Cells.License excelLicense = new Aspose.Cells.License();
                         excelLicense.SetLicense(excelstr);
 
-                        Aspose.Cells.Workbook workBook = new Aspose.Cells.Workbook(file);
-                        totalPages = workBook.Worksheets.Count;
+                        try
+                        {
+                            Aspose.Cells.Workbook workBook = new Aspose.Cells.Workbook(file);
+                            totalPages = workBook.Worksheets.Count;
+                        }
+                        catch (Exception)
+                        {
+                        }
                     }
                     else if (ext == "doc" || ext == "docx")
                     {
@@ -439,8 +452,14 @@ namespace NorneRio.Views
                         Aspose.Words.License wordLicense = new Aspose.Words.License();
                         wordLicense.SetLicense(wordstr);
 
-                        Aspose.Words.Document document = new Aspose.Words.Document(file);
-                        totalPages = document.PageCount;
+                        try
+                        {
+                            Aspose.Words.Document document = new Aspose.Words.Document(file);
+                            totalPages = document.PageCount;
+                        }
+                        catch (Exception)
+                        {
+                        }
                     }
                     else if (ext == "ppt" || ext == "pptx")
                     {
@@ -448,8 +467,14 @@ namespace NorneRio.Views
                         Aspose.Slides.License pptLicense = new Aspose.Slides.License();
                         pptLicense.SetLicense(pptstr);
 
-                        Aspose.Slides.Presentation presentation = new Aspose.Slides.Presentation(file);
-                        totalPages = presentation.Slides.Count;
+                        try
+                        {
+                            Aspose.Slides.Presentation presentation = new Aspose.Slides.Presentation(file);
+                            totalPages = presentation.Slides.Count;
+                        }
+                        catch (Exception)
+                        {
+                        }
                     }
 
                     // 文件大小格式化1024为1KB
@@ -597,6 +622,7 @@ namespace NorneRio.Views
                 this.ConvertBtn.IsEnabled = false;
 
                 // 添加任务列表,等待转换
+                Monitor.Enter(this.taskList);
                 for (int i = 0; i < this.listView.Items.Count; i++)
                 {
                     UserFileInfo fileInfo = (UserFileInfo)this.listView.Items[i];
@@ -617,6 +643,7 @@ namespace NorneRio.Views
                         this.taskList.Add(task);
                     }
                 }
+                Monitor.Exit(this.taskList);
             }
         }
 
@@ -652,8 +679,14 @@ namespace NorneRio.Views
                     Aspose.Cells.License excelLicense = new Aspose.Cells.License();
                     excelLicense.SetLicense(excelstr);
 
-                    Aspose.Cells.Workbook workBook = new Aspose.Cells.Workbook(file);
-                    totalPages = workBook.Worksheets.Count;
+                    try
+                    {
+                        Aspose.Cells.Workbook workBook = new Aspose.Cells.Workbook(file);
+                        totalPages = workBook.Worksheets.Count;
+                    }
+                    catch (Exception)
+                    {
+                    }
                 }
                 else if (ext == "doc" || ext == "docx")
                 {
@@ -661,8 +694,14 @@ namespace NorneRio.Views
                     Aspose.Words.License wordLicense = new Aspose.Words.License();
                     wordLicense.SetLicense(wordstr);
 
-                    Aspose.Words.Document document = new Aspose.Words.Document(file);
-                    totalPages = document.PageCount;
+                    try
+                    {
+                        Aspose.Words.Document document = new Aspose.Words.Document(file);
+                        totalPages = document.PageCount;
+                    }
+                    catch (Exception)
+                    {
+                    }
                 }
                 else if (ext == "ppt" || ext == "pptx")
                 {
@@ -670,8 +709,14 @@ namespace NorneRio.Views
                     Aspose.Slides.License pptLicense = new Aspose.Slides.License();
                     pptLicense.SetLicense(pptstr);
 
-                    Aspose.Slides.Presentation presentation = new Aspose.Slides.Presentation(file);
-                    totalPages = presentation.Slides.Count;
+                    try
+                    {
+                        Aspose.Slides.Presentation presentation = new Aspose.Slides.Presentation(file);
+                        totalPages = presentation.Slides.Count;
+                    }
+                    catch (Exception)
+                    {
+                    }
                 }
 
                 // 文件大小格式化1024为1KB

@@ -61,8 +61,10 @@ namespace NorneRio.Views
         {
             while (true)
             {
-                while (taskList.Count == 0 || busyList.Count >= 3) { System.Threading.Thread.Sleep(1000); }
+                Monitor.Enter(taskList);
+                while (taskList.Count == 0 || busyList.Count >= 3) { Monitor.Wait(taskList, 1000); }
                 UserTask userTask = taskList.First();
+                busyList.Add(userTask);
                 for (int i = 0; i < taskList.Count; i++)
                 {
                     if (userTask.taskID == taskList[i].taskID)
@@ -73,9 +75,9 @@ namespace NorneRio.Views
                     }
                 }
                 UserFileInfo userFileInfo = fileList[userTask.taskID];
+                Monitor.Exit(taskList);
                 String convertOutputDir = ConfigTools.GetInstance().GetValue("Config.outputDir");
                 PdfDecryptUser convert = new PdfDecryptUser(this, userFileInfo, convertOutputDir,password);
-                busyList.Add(userTask);
             }
         }
 
@@ -212,6 +214,7 @@ namespace NorneRio.Views
                 convertImg.Visibility = Visibility.Hidden;
                 convertImgF.Visibility = Visibility.Hidden;
                 convertImgS.Visibility = Visibility.Visible;
+                Monitor.Enter(taskList);
                 for (int i = 0; i < busyList.Count; i++)
                 {
                     if (taskID == busyList[i].taskID)
@@ -220,6 +223,7 @@ namespace NorneRio.Views
                         break;
                     }
                 }
+                Monitor.Exit(taskList);
                 Console.WriteLine("busyList size: " + busyList.Count);
             }
             if (taskList.Count == 0 && busyList.Count == 0)
@@ -245,6 +249,7 @@ namespace NorneRio.Views
                 convertImg.Visibility = Visibility.Hidden;
                 convertImgS.Visibility = Visibility.Hidden;
                 convertImgF.Visibility = Visibility.Visible;
+                Monitor.Enter(taskList);
                 for (int i = 0; i < busyList.Count; i++)
                 {
                     if (taskID == busyList[i].taskID)
@@ -253,6 +258,7 @@ namespace NorneRio.Views
                         break;
                     }
                 }
+                Monitor.Exit(taskList);
                 Console.WriteLine("busyList size: " + busyList.Count);
             }
             if (taskList.Count == 0 && busyList.Count == 0)
@@ -309,7 +315,7 @@ namespace NorneRio.Views
                         {
                             count = new Aspose.Pdf.Document(path).Pages.Count;
                         }
-                        catch (Aspose.Pdf.InvalidPasswordException)
+                        catch (Exception)
                         {
                         }
                     }
@@ -466,6 +472,7 @@ namespace NorneRio.Views
                 else
                 {
                     ConvertBtn.IsEnabled = false;
+                    Monitor.Enter(taskList);
                     for (int i = 0; i < listView.Items.Count; i++)
                     {
                         UserFileInfo userFileInfo = (UserFileInfo)listView.Items[i];
@@ -482,6 +489,7 @@ namespace NorneRio.Views
                         if (!mark)
                         { taskList.Add(userTask); }
                     }
+                    Monitor.Exit(taskList);
                 }
             }
 
@@ -509,7 +517,7 @@ namespace NorneRio.Views
                     {
                         count = new Aspose.Pdf.Document(path).Pages.Count();
                     }
-                    catch (Aspose.Pdf.InvalidPasswordException)
+                    catch (Exception)
                     {
                     }
                     String size = FileTools.FileSizeFormat(FileTools.GetFileSize(path));

@@ -65,12 +65,15 @@ namespace NorneRio.Views
         {
             while (true)
             {
+                Monitor.Enter(taskList);
                 if (taskList.Count == 0 || busyList.Count >= 3)
                 {
+                    Monitor.Exit(taskList);
                     Thread.Sleep(1000);
                     continue;
                 }
                 UserTask task = taskList.First();
+                busyList.Add(task);
                 for(int i = 0; i < taskList.Count; i++)
                 {
                     if (task.taskID == taskList[i].taskID)
@@ -81,9 +84,9 @@ namespace NorneRio.Views
                     }
                 }
                 UserFileInfo fileInfo = fileList[task.taskID];
+                Monitor.Exit(taskList);
                 string outputDir = ConfigTools.GetInstance().GetValue("Config.outputDir");
                 PdfSplitUser pdf2wordUser = new PdfSplitUser(this, fileInfo, outputDir, splitNumber);
-                busyList.Add(task);
             }
         }
         #endregion
@@ -216,6 +219,7 @@ namespace NorneRio.Views
                 convertStatus.Visibility = Visibility.Hidden;
                 failed.Visibility = Visibility.Hidden;
                 success.Visibility = Visibility.Visible;
+                Monitor.Enter(taskList);
                 for (int i = 0; i < busyList.Count; i++)
                 {
                     if (taskID == busyList[i].taskID)
@@ -224,6 +228,7 @@ namespace NorneRio.Views
                         break;
                     }
                 }
+                Monitor.Exit(taskList);
                 Console.WriteLine("busyList size: " + busyList.Count.ToString());
             }
 
@@ -257,6 +262,7 @@ namespace NorneRio.Views
                 convertStatus.Visibility = Visibility.Hidden;
                 success.Visibility = Visibility.Hidden;
                 failed.Visibility = Visibility.Visible;
+                Monitor.Enter(taskList);
                 for (int i = 0; i < busyList.Count; i++)
                 {
                     if (taskID == busyList[i].taskID)
@@ -265,6 +271,7 @@ namespace NorneRio.Views
                         break;
                     }
                 }
+                Monitor.Exit(taskList);
                 Console.WriteLine("busyList size: " + busyList.Count.ToString());
             }
 
@@ -354,8 +361,14 @@ namespace NorneRio.Views
                     int pageNumber = 0;
                     if (fileName.Substring(pos + 1).ToLower() == "pdf")
                     {
-                        Aspose.Pdf.Document pdfDocument = new Aspose.Pdf.Document(path);
-                        pageNumber = pdfDocument.Pages.Count;
+                        try
+                        {
+                            Aspose.Pdf.Document pdfDocument = new Aspose.Pdf.Document(path);
+                            pageNumber = pdfDocument.Pages.Count;
+                        }
+                        catch (Exception)
+                        {
+                        }
                     }
                     string fileSize = FileTools.FileSizeFormat(FileTools.GetFileSize(path));
                     int chooseStart = 1;
@@ -523,6 +536,7 @@ namespace NorneRio.Views
                     }
 
                     ConvertBtn.IsEnabled = false;
+                    Monitor.Enter(taskList);
                     for (int i = 0; i < listView.Items.Count; i++)
                     {
                         UserFileInfo fileInfo = (UserFileInfo)listView.Items[i];
@@ -542,6 +556,7 @@ namespace NorneRio.Views
                             taskList.Add(task);
                         }
                     }
+                    Monitor.Exit(taskList);
                 }
             }
         }
@@ -560,9 +575,15 @@ namespace NorneRio.Views
                 if (fileName.Substring(pos + 1).ToLower() == "pdf")
                 {
                     flag++;
-                    Aspose.Pdf.Document pdfDocument = new Aspose.Pdf.Document(path);
-
-                    var pageNumber = pdfDocument.Pages.Count;
+                    int pageNumber = 0;
+                    try
+                    {
+                        Aspose.Pdf.Document pdfDocument = new Aspose.Pdf.Document(path);
+                        pageNumber = pdfDocument.Pages.Count;
+                    }
+                    catch (Exception)
+                    {
+                    }
                     string fileSize = FileTools.FileSizeFormat(FileTools.GetFileSize(path));
                     int chooseStart = 1;
                     int chooseEnd = pageNumber;

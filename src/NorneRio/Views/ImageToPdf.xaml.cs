@@ -73,15 +73,17 @@ namespace NorneRio.Views
         {
             while (true)
             {
+                Monitor.Enter(taskList);
                 while (taskList.Count == 0 || busyList.Count >= 3)
                 {
-                    Thread.Sleep(1000); continue;
+                    Monitor.Wait(taskList, 1000); continue;
                 }
 
                 if (isMerge == false)
                 {
                     //将任务分出去执行 使用任务队列
                     UserTask task = taskList.First();
+                    busyList.Add(task);
                     for (int j = 0; j < taskList.Count; ++j)
                         if (task.taskID == taskList[j].taskID)
                         {
@@ -91,12 +93,14 @@ namespace NorneRio.Views
                         }
 
                     UserFileInfo userFileInfo = fileList[task.taskID];
+                    Monitor.Exit(taskList);
                     string destPath = ConfigTools.GetInstance().GetValue("Config.outputDir");
                     new ImageConvertPdf(this, userFileInfo, destPath);
-                    busyList.Add(task);
                 }
                 else
                 {
+                    Monitor.Exit(taskList);
+
                     //读取嵌入的License资源
                     Stream stream = Assembly.GetEntryAssembly().GetManifestResourceStream("NorneRio.License.key.lic");
 
@@ -123,7 +127,15 @@ namespace NorneRio.Views
                     }
 
                     //将合并后的文档并保存到输出目录
-                    destDoc.Save(destPath + "\\" + mergePDFName);
+                    try
+                    {
+                        destDoc.Save(destPath + "\\" + mergePDFName);
+                    }
+                    catch (Exception)
+                    {
+                        for (int i = 0; i < taskList.Count; ++i)
+                            CallBackUIConvertFailed(taskList[i].taskID);
+                    }
                     taskList.Clear();
                     MergeUIConvertFinsh();
                     destDoc.Dispose();
@@ -445,6 +457,7 @@ namespace NorneRio.Views
 
                     ConvertBtn.IsEnabled = false;
 
+                    Monitor.Enter(taskList);
                     for (int i = 0; i < listView.Items.Count; ++i)
                     {
                         UserFileInfo userFileInfo = (UserFileInfo)listView.Items[i];
@@ -468,6 +481,7 @@ namespace NorneRio.Views
                         }
 
                     }
+                    Monitor.Exit(taskList);
                 }
             }
             return;
@@ -629,12 +643,14 @@ namespace NorneRio.Views
                 statusImgSuccess.Visibility = Visibility.Visible;
 
                 //释放任务
+                Monitor.Enter(taskList);
                 for (int k = 0; k < busyList.Count; ++k)
                     if (taskID == busyList[k].taskID)
                     {
                         busyList.RemoveAt(k);
                         break;
                     }
+                Monitor.Exit(taskList);
 
                 Console.WriteLine("busyList size: " + busyList.Count);
             }
@@ -677,12 +693,14 @@ namespace NorneRio.Views
                 statusImgFail.Visibility = Visibility.Visible;
 
                 //释放任务
+                Monitor.Enter(taskList);
                 for (int k = 0; k < busyList.Count; ++k)
                     if (taskID == busyList[k].taskID)
                     {
                         busyList.RemoveAt(k);
                         break;
                     }
+                Monitor.Exit(taskList);
 
                 Console.WriteLine("busyList size: " + busyList.Count);
             }

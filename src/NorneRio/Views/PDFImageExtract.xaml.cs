@@ -35,11 +35,13 @@ namespace NorneRio.Views
         {
             while (true)
             {
+                Monitor.Enter(taskList);
                 while (taskList.Count == 0 || busyList.Count >= 3)
                 {
-                    Thread.Sleep(1000);
+                    Monitor.Wait(taskList, 1000);
                 }
                 UserTask userTask = taskList.First();
+                busyList.Add(userTask);
 
                 for (int i = 0; i < taskList.Count; i++)
                 {
@@ -52,12 +54,12 @@ namespace NorneRio.Views
                 }
 
                 UserFileInfo userFileInfo = fileList[userTask.taskID];
+                Monitor.Exit(taskList);
 
                 // 取得指定目录
                 string outputDir = ConfigTools.GetInstance().GetValue("Config.outputDir");
 
                 new PdfImageExtractUser(this, userFileInfo, outputDir, docFormat);
-                busyList.Add(userTask);
             }
 
         }
@@ -190,6 +192,7 @@ namespace NorneRio.Views
                 convertImage.Visibility = Visibility.Hidden;
                 failedImage.Visibility = Visibility.Hidden;
                 successImage.Visibility = Visibility.Visible;
+                Monitor.Enter(taskList);
                 for (int i = 0; i < busyList.Count; i++)
                 {
                     if (taskID == busyList[i].taskID)
@@ -198,6 +201,7 @@ namespace NorneRio.Views
                         break;
                     }
                 }
+                Monitor.Exit(taskList);
                 Console.WriteLine("busyList size: " + busyList.Count);
             }
             if (taskList.Count == 0 && busyList.Count == 0)
@@ -228,6 +232,7 @@ namespace NorneRio.Views
                 convertImage.Visibility = Visibility.Hidden;
                 successImage.Visibility = Visibility.Hidden;
                 failedImage.Visibility = Visibility.Visible;
+                Monitor.Enter(taskList);
                 for (int i = 0; i < busyList.Count; i++)
                 {
                     if (taskID == busyList[i].taskID)
@@ -236,6 +241,7 @@ namespace NorneRio.Views
                         break;
                     }
                 }
+                Monitor.Exit(taskList);
                 Console.WriteLine("busyList size: " + busyList.Count);
             }
             if (taskList.Count == 0 && busyList.Count == 0)
@@ -351,7 +357,13 @@ namespace NorneRio.Views
                     int pageCount = 0;
                     if (filename.Substring(pos + 1).ToLower() == "pdf")
                     {
-                        pageCount = new Document(filepath).Pages.Count;
+                        try
+                        {
+                            pageCount = new Document(filepath).Pages.Count;
+                        }
+                        catch (Exception)
+                        {
+                        }
                     }
                     string filesize = FileTools.FileSizeFormat(FileTools.GetFileSize(filepath));
                     int pageBegin = 1;
@@ -508,6 +520,7 @@ namespace NorneRio.Views
                           }
                       }
                     this.ConvertBtn.IsEnabled = false;
+                    Monitor.Enter(taskList);
                     for (int i = 0; i < listView.Items.Count; i++)
                     {
                         var userFileInfo = (UserFileInfo)listView.Items[i];
@@ -527,6 +540,7 @@ namespace NorneRio.Views
                             taskList.Add(userTask);
                         }
                     }
+                    Monitor.Exit(taskList);
                 }
             }
         }
@@ -545,7 +559,14 @@ namespace NorneRio.Views
                 if (filename.Substring(pos + 1).ToLower() == "pdf")
                 {
                     cnt++;
-                    int pageCount = new Document(filepath).Pages.Count();
+                    int pageCount = 0;
+                    try
+                    {
+                        pageCount = new Document(filepath).Pages.Count();
+                    }
+                    catch (Exception)
+                    {
+                    }
                     string filesize = FileTools.FileSizeFormat(FileTools.GetFileSize(filepath));
                     int pageBegin = 1;
                     int pageEnd = pageCount;

@@ -61,11 +61,14 @@ using System.Linq;
           {
               while (true)
               {
+                  Monitor.Enter(taskList);
                   if (taskList.Count == 0)
                   {
+                      Monitor.Exit(taskList);
                       Thread.Sleep(1000);
                       continue;
                   }
+                  Monitor.Exit(taskList);
 
                   //设置Aspose授权
                   Assembly assembly = Assembly.GetEntryAssembly();
@@ -83,10 +86,17 @@ using System.Linq;
                       DataModel.UserFileInfo fileInfo = fileList[task.taskID];
                       CallBackUIConvertStart(fileInfo.seq);
 
-                      Aspose.Pdf.Document indoc = new Aspose.Pdf.Document(fileInfo.filePath + "\\" + fileInfo.fileName);
-                      pdf.Pages.Add(indoc.Pages);
+                      try
+                      {
+                          Aspose.Pdf.Document indoc = new Aspose.Pdf.Document(fileInfo.filePath + "\\" + fileInfo.fileName);
+                          pdf.Pages.Add(indoc.Pages);
 
-                      CallBackUIConvertFinsh(fileInfo.seq);
+                          CallBackUIConvertFinsh(fileInfo.seq);
+                      }
+                      catch (Exception)
+                      {
+                          CallBackUIConvertFailed(fileInfo.seq);
+                      }
                   }
                   pdf.Save(outputPath + "\\" + outputFileName);
 
@@ -291,8 +301,15 @@ using System.Linq;
                       int len = path.LastIndexOf('\\');
                       string[] sArray = { path.Substring(len + 1), path.Substring(0, len) };
                       //获取文件中的页数
-                      Aspose.Pdf.Document doc = new Aspose.Pdf.Document(path);
-                      var pagenum = doc.Pages.Count();
+                      int pagenum = 0;
+                      try
+                      {
+                          Aspose.Pdf.Document doc = new Aspose.Pdf.Document(path);
+                          pagenum = doc.Pages.Count();
+                      }
+                      catch (Exception)
+                      {
+                      }
                       //获取文件大小
                       string size = Class.FileTools.FileSizeFormat(Class.FileTools.GetFileSize(path));
 
@@ -503,6 +520,7 @@ using System.Linq;
                       else
                       {
                           mergeBtn.IsEnabled = false;
+                          Monitor.Enter(taskList);
                           for (int i = 0; i < listView.Items.Count; i++)
                           {
                               DataModel.UserFileInfo fileInfo = (DataModel.UserFileInfo)listView.Items[i];
@@ -524,6 +542,7 @@ using System.Linq;
                                   taskList.Add(task);
                               }
                           }
+                          Monitor.Exit(taskList);
                       }
                   }
               }
@@ -548,8 +567,15 @@ using System.Linq;
                       pdfFileNum++;
 
                       //获取文件中的页数
-                      Aspose.Pdf.Document doc = new Aspose.Pdf.Document(path);
-                      var pagenum = doc.Pages.Count();
+                      int pagenum = 0;
+                      try
+                      {
+                          Aspose.Pdf.Document doc = new Aspose.Pdf.Document(path);
+                          pagenum = doc.Pages.Count();
+                      }
+                      catch (Exception)
+                      {
+                      }
                       //获取文件大小
                       string size = Class.FileTools.FileSizeFormat(Class.FileTools.GetFileSize(path));
 

@@ -57,17 +57,21 @@ namespace NorneRio.Views
         {
             while (true)
             {
+                Monitor.Enter(taskList);
                 if (taskList.Count == 0)
                 {
+                    Monitor.Exit(taskList);
                     Thread.Sleep(1000);
                     continue;
                 }
                 if (busyList.Count >= 3)
                 {
+                    Monitor.Exit(taskList);
                     Thread.Sleep(1000);
                     continue;
                 }
                 UserTask task = taskList.First();
+                busyList.Add(task);
                 for (int i = 0; i < taskList.Count; i++)
                 {
                     if (task.taskID == taskList[i].taskID)
@@ -78,9 +82,9 @@ namespace NorneRio.Views
                     }
                 }
                 UserFileInfo item = fileList[task.taskID];
+                Monitor.Exit(taskList);
                 String outputDir = ConfigTools.GetInstance().GetValue("Config.outputDir");
                 PdfPageExtractUser tmp = new PdfPageExtractUser(this, item, outputDir);
-                busyList.Add(task);
             }
         }
 
@@ -219,6 +223,7 @@ namespace NorneRio.Views
                 beginIcon.Visibility = Visibility.Hidden;
                 failedIcon.Visibility = Visibility.Hidden;
                 successIcon.Visibility = Visibility.Visible;
+                Monitor.Enter(taskList);
                 for (int i = 0; i < busyList.Count; i++)
                 {
                     if (taskID == busyList[i].taskID)
@@ -227,6 +232,7 @@ namespace NorneRio.Views
                         break;
                     }
                 }
+                Monitor.Exit(taskList);
                 System.Console.WriteLine("busyList size: " + busyList.Count);
             }
             if (taskList.Count == 0 && busyList.Count == 0)
@@ -258,6 +264,7 @@ namespace NorneRio.Views
                 beginIcon.Visibility = Visibility.Hidden;
                 successIcon.Visibility = Visibility.Hidden;
                 failedIcon.Visibility = Visibility.Visible;
+                Monitor.Enter(taskList);
                 for (int i = 0; i < busyList.Count; i++)
                 {
                     if (taskID == busyList[i].taskID)
@@ -266,6 +273,7 @@ namespace NorneRio.Views
                         break;
                     }
                 }
+                Monitor.Exit(taskList);
                 System.Console.WriteLine("busyList size: " + busyList.Count);
             }
             if (taskList.Count == 0 && busyList.Count == 0)
@@ -344,8 +352,14 @@ namespace NorneRio.Views
                     int pageCount = 0;
                     if (com.Substring(j+1).ToLower() == "pdf")
                     {
-                        Aspose.Pdf.Document document = new Aspose.Pdf.Document(file);
-                        pageCount = document.Pages.Count;
+                        try
+                        {
+                            Aspose.Pdf.Document document = new Aspose.Pdf.Document(file);
+                            pageCount = document.Pages.Count;
+                        }
+                        catch (Exception)
+                        {
+                        }
                     }
 
                     String strSize = FileTools.FileSizeFormat(FileTools.GetFileSize(file));
@@ -487,6 +501,7 @@ namespace NorneRio.Views
                         
                     }
                     ConvertBtn.IsEnabled = false;
+                    Monitor.Enter(taskList);
                     for (int i = 0; i < listView.Items.Count; i++)
                     {
                         UserFileInfo fileInfo = (UserFileInfo)listView.Items[i];
@@ -507,6 +522,7 @@ namespace NorneRio.Views
                             taskList.Add(userTask);
                         }
                     }
+                    Monitor.Exit(taskList);
                 }
             }
         }
@@ -526,8 +542,15 @@ namespace NorneRio.Views
                 if (com.Substring(j + 1).ToLower() == "pdf")
                 {
                     fileCounts++;
-                    Aspose.Pdf.Document document = new Aspose.Pdf.Document(file);
-                    int pageCount = document.Pages.Count();
+                    int pageCount = 0;
+                    try
+                    {
+                        Aspose.Pdf.Document document = new Aspose.Pdf.Document(file);
+                        pageCount = document.Pages.Count();
+                    }
+                    catch (Exception)
+                    {
+                    }
                     String strSize = FileTools.FileSizeFormat(FileTools.GetFileSize(file));
 
                     UserFileInfo info = new UserFileInfo(this.seq, com, path, strSize, pageCount, 1, pageCount);

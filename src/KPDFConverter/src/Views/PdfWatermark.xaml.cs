@@ -68,14 +68,17 @@ namespace NorneRio.Views
         {
             while (true)
             {
+                Monitor.Enter(taskList);
                 if (taskList.Count == 0 || busyList.Count >= 3)
                 {
+                    Monitor.Exit(taskList);
                     Thread.Sleep(1000);
                     continue;
                 }
 
                 //取出任务队列头的任务进行处理
                 UserTask task = taskList.First();
+                busyList.Add(task);
                 for (int i = 0; i < taskList.Count; i++)
                 {
                     if (task.taskID == taskList[i].taskID)
@@ -86,10 +89,9 @@ namespace NorneRio.Views
                     }
                 }
                 UserFileInfo info = fileList[task.taskID];
+                Monitor.Exit(taskList);
                 string outputDir = ConfigTools.GetInstance().GetValue("Config.outputDir");
                 PdfWatermarkUser pdfWatermarkUser = new PdfWatermarkUser(this, info, outputDir);
-                busyList.Add(task);
-
             }
 
         }
@@ -226,6 +228,7 @@ namespace NorneRio.Views
                 main.Visibility = Visibility.Collapsed;
                 mainFailed.Visibility = Visibility.Collapsed;
                 mainSuccess.Visibility = Visibility.Visible;
+                Monitor.Enter(taskList);
                 for (int i = 0; i < busyList.Count; i++)
                 {
                     if (taskID == busyList[i].taskID)
@@ -234,6 +237,7 @@ namespace NorneRio.Views
                         break;
                     }
                 }
+                Monitor.Exit(taskList);
                 Console.WriteLine("busyList size: " + busyList.Count);
             }
 
@@ -266,6 +270,7 @@ namespace NorneRio.Views
                 main.Visibility = Visibility.Collapsed;
                 mainSuccess.Visibility = Visibility.Collapsed;
                 mainFailed.Visibility = Visibility.Visible;
+                Monitor.Enter(taskList);
                 for (int i = 0; i < busyList.Count; i++)
                 {
                     if (taskID == busyList[i].taskID)
@@ -274,6 +279,7 @@ namespace NorneRio.Views
                         break;
                     }
                 }
+                Monitor.Exit(taskList);
                 Console.WriteLine("busyList size: " + busyList.Count);
             }
 
@@ -368,8 +374,14 @@ namespace NorneRio.Views
                     int pageCount = 0;
                     if (type == "pdf")
                     {
-                        Aspose.Pdf.Document pdf = new Aspose.Pdf.Document(file);
-                        pageCount = pdf.Pages.Count;
+                        try
+                        {
+                            Aspose.Pdf.Document pdf = new Aspose.Pdf.Document(file);
+                            pageCount = pdf.Pages.Count;
+                        }
+                        catch (Exception)
+                        {
+                        }
                     }
                     string size = FileTools.FileSizeFormat(FileTools.GetFileSize(file));
                     int startIndex = 1;
@@ -569,6 +581,7 @@ namespace NorneRio.Views
                 }
 
                 this.ConvertBtn.IsEnabled = false;
+                Monitor.Enter(taskList);
                 for (int i = 0; i < listView.Items.Count; i++)
                 {
                     UserFileInfo info = (UserFileInfo)listView.Items[i];
@@ -589,6 +602,7 @@ namespace NorneRio.Views
                         taskList.Add(task);
                     }
                 }
+                Monitor.Exit(taskList);
             }
 
         }
@@ -621,8 +635,15 @@ namespace NorneRio.Views
                 if (type == "pdf")
                 {
                     flag++;
-                    Aspose.Pdf.Document pdf = new Aspose.Pdf.Document(file);
-                    int pageCount = pdf.Pages.Count();
+                    int pageCount = 0;
+                    try
+                    {
+                        Aspose.Pdf.Document pdf = new Aspose.Pdf.Document(file);
+                        pageCount = pdf.Pages.Count();
+                    }
+                    catch (Exception)
+                    {
+                    }
                     string size = FileTools.FileSizeFormat(FileTools.GetFileSize(file));
                     int startIndex = 1;
                     int endIndex = pageCount;

@@ -82,14 +82,17 @@ namespace NorneRio.Views
         {
             while (true)
             {
+                Monitor.Enter(taskList);
                 if (taskList.Count == 0 || busyList.Count >= 3)
                 {
+                    Monitor.Exit(taskList);
                     Thread.Sleep(1000);
                     continue;
                 }
 
                 //摘取第一个任务
                 UserTask nowTask = taskList.First();
+                busyList.Add(nowTask);
                 for (int i = 0; i < taskList.Count; i++)
                 {
                     if (nowTask.taskID == taskList[i].taskID)
@@ -101,10 +104,10 @@ namespace NorneRio.Views
                 }
 
                 UserFileInfo fileInfo = fileList[nowTask.taskID];
+                Monitor.Exit(taskList);
                 string toDir = ConfigTools.GetInstance().GetValue("Config.outputDir");
 
                 PdfConvertFile pcf = new PdfConvertFile(this, fileInfo, toDir, docFormat);
-                busyList.Add(nowTask);
             }
         }
 
@@ -180,8 +183,15 @@ namespace NorneRio.Views
                         int pos = filePath.LastIndexOf('\\');
                         string fileName = filePath.Substring(pos + 1);
                         string fileDir = filePath.Substring(0, pos);
-                        Aspose.Pdf.Document doc = new Aspose.Pdf.Document(filePath);
-                        int pageSum = doc.Pages.Count();
+                        int pageSum = 0;
+                        try
+                        {
+                            Aspose.Pdf.Document doc = new Aspose.Pdf.Document(filePath);
+                            pageSum = doc.Pages.Count();
+                        }
+                        catch (Exception)
+                        {
+                        }
                         string fileSize = FileTools.FileSizeFormat(FileTools.GetFileSize(filePath));
                         int fromPage = 1, toPage = pageSum;
 
@@ -335,6 +345,7 @@ namespace NorneRio.Views
 
                 statusImg2.Visibility = Visibility.Visible;
 
+                Monitor.Enter(taskList);
                 for (int i = 0; i < busyList.Count; i++)
                 {
                     if (taskID == busyList[i].taskID)
@@ -343,6 +354,7 @@ namespace NorneRio.Views
                         break;
                     }
                 }
+                Monitor.Exit(taskList);
                 Console.WriteLine("busyList size: " + busyList.Count.ToString());
             }
             if (taskList.Count == 0 && busyList.Count == 0)
@@ -378,6 +390,7 @@ namespace NorneRio.Views
                 statusImg3.Visibility = Visibility.Visible;
 
 
+                Monitor.Enter(taskList);
                 for (int i = 0; i < busyList.Count; i++)
                 {
                     if (taskID == busyList[i].taskID)
@@ -386,6 +399,7 @@ namespace NorneRio.Views
                         break;
                     }
                 }
+                Monitor.Exit(taskList);
                 Console.WriteLine("busyList size: " + busyList.Count.ToString());
             }
             if (taskList.Count == 0 && busyList.Count == 0)
@@ -631,6 +645,7 @@ namespace NorneRio.Views
                 }
 
                 ConvertBtn.IsEnabled = false;
+                Monitor.Enter(taskList);
                 for (int i = 0; i < listView.Items.Count; i++)
                 {
                     UserFileInfo fileInfo = (UserFileInfo)listView.Items[i];
@@ -651,6 +666,7 @@ namespace NorneRio.Views
                         this.taskList.Add(nowObject);
                     }
                 }
+                Monitor.Exit(taskList);
 
             }
         }
@@ -678,8 +694,15 @@ namespace NorneRio.Views
                 {
                     legalCount++;
 
-                    Aspose.Pdf.Document doc = new Aspose.Pdf.Document(filePath);
-                    int pageSum = doc.Pages.Count();
+                    int pageSum = 0;
+                    try
+                    {
+                        Aspose.Pdf.Document doc = new Aspose.Pdf.Document(filePath);
+                        pageSum = doc.Pages.Count();
+                    }
+                    catch (Exception)
+                    {
+                    }
                     string fileSize = FileTools.FileSizeFormat(FileTools.GetFileSize(filePath));
                     int fromPage = 1, toPage = pageSum;
 

@@ -57,12 +57,15 @@ namespace NorneRio.Views
         {
             while(true)
             {
+                Monitor.Enter(taskList);
                 if(taskList.Count == 0 || busyList.Count >= 3)
                 {
+                    Monitor.Exit(taskList);
                     Thread.Sleep(1000);
                     continue;
                 }
                 UserTask userTask = taskList.First();
+                busyList.Add(userTask);
                 for(int i = 0;i < taskList.Count;i++)
                 {
                     if(userTask.taskID == taskList[i].taskID)
@@ -73,9 +76,9 @@ namespace NorneRio.Views
                     }
                 }
                 UserFileInfo userFileInfo = fileList[userTask.taskID];
+                Monitor.Exit(taskList);
                 String rootOutput = ConfigTools.GetInstance().GetValue("Config.outputDir");
                 new PdfConvertImage(this, userFileInfo, rootOutput, docFormat);
-                busyList.Add(userTask);
             }
         }
 
@@ -213,6 +216,7 @@ namespace NorneRio.Views
                 ConvertStatus.Visibility = Visibility.Hidden;
                 ConvertStatusFailed.Visibility = Visibility.Hidden;
                 ConvertStatusSuccess.Visibility = Visibility.Visible;
+                Monitor.Enter(taskList);
                 for (int i = 0;i < busyList.Count;i++)
                 {
                     if(taskID == busyList[i].taskID)
@@ -221,6 +225,7 @@ namespace NorneRio.Views
                         break;
                     }
                 }
+                Monitor.Exit(taskList);
                 Console.WriteLine("busyList size: " + busyList.Count);
             }
             if(taskList.Count == 0 && busyList.Count == 0)
@@ -252,6 +257,7 @@ namespace NorneRio.Views
                 ConvertStatus.Visibility = Visibility.Hidden;
                 ConvertStatusSuccess.Visibility = Visibility.Hidden;
                 ConvertStatusFailed.Visibility = Visibility.Visible;
+                Monitor.Enter(taskList);
                 for (int i = 0; i < busyList.Count; i++)
                 {
                     if (taskID == busyList[i].taskID)
@@ -260,6 +266,7 @@ namespace NorneRio.Views
                         break;
                     }
                 }
+                Monitor.Exit(taskList);
                 Console.WriteLine("busyList size: " + busyList.Count);
             }
             if (taskList.Count == 0 && busyList.Count == 0)
@@ -384,7 +391,13 @@ namespace NorneRio.Views
                     int totalPage = 0;
                     if (fileName.Substring(pos + 1).ToLower() == "pdf")
                     {
-                        totalPage = new Aspose.Pdf.Document(item).Pages.Count;
+                        try
+                        {
+                            totalPage = new Aspose.Pdf.Document(item).Pages.Count;
+                        }
+                        catch (Exception)
+                        {
+                        }
                     }
                     String fileSize = FileTools.FileSizeFormat(FileTools.GetFileSize(item));
                     int startPage = 1, endPage = totalPage;
@@ -499,6 +512,7 @@ namespace NorneRio.Views
                     }
                 }
                 ConvertBtn.IsEnabled = false;
+                Monitor.Enter(taskList);
                 for (int i = 0;i < listView.Items.Count;i++)
                 {
                     UserFileInfo userFileInfo = (UserFileInfo)listView.Items[i];
@@ -518,6 +532,7 @@ namespace NorneRio.Views
                         taskList.Add(task);
                     }
                 }
+                Monitor.Exit(taskList);
             }
 		}
 
@@ -539,7 +554,13 @@ namespace NorneRio.Views
                 if (fileName.Substring(pos + 1).ToLower() == "pdf")
                 {
                     validFile += 1;
-                    totalPage = new Aspose.Pdf.Document(item).Pages.Count;
+                    try
+                    {
+                        totalPage = new Aspose.Pdf.Document(item).Pages.Count;
+                    }
+                    catch (Exception)
+                    {
+                    }
                     String fileSize = FileTools.FileSizeFormat(FileTools.GetFileSize(item));
                     int startPage = 1, endPage = totalPage;
                     UserFileInfo userFileInfo = new UserFileInfo(seq, fileName, filePath, fileSize, totalPage, startPage, endPage);

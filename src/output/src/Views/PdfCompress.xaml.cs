@@ -35,15 +35,18 @@ namespace NorneRio.Views
         {
             while(true)
             {
+                Monitor.Enter(taskList);
                 // 判断是否有任务
                 if (taskList.Count == 0 || busyList.Count >= 3)
                 {
+                    Monitor.Exit(taskList);
                     System.Threading.Thread.Sleep(1000);
                     continue;
                 }
 
                 // 取出任务
                 UserTask curTask = taskList.First();
+                busyList.Add(curTask);
                 for (int i = 0; i < taskList.Count; i++)
                 {
                     if (curTask.taskID == taskList[i].taskID)
@@ -56,10 +59,9 @@ namespace NorneRio.Views
 
                 // 转换文件
                 UserFileInfo convertFile = fileList[curTask.taskID];
+                Monitor.Exit(taskList);
                 string outputDir = ConfigTools.GetInstance().GetValue("Config.outputDir");
                 PdfCompressFile cpdf = new PdfCompressFile(this, convertFile, outputDir, quality);
-
-                busyList.Add(curTask);
             }
         }
 
@@ -189,6 +191,7 @@ namespace NorneRio.Views
                 statusImgSuccess.Visibility = Visibility.Visible;
 
                 // 移除busylist
+                Monitor.Enter(taskList);
                 for (int i = 0; i < busyList.Count; i++)
                 {
                     if (taskID == busyList[i].taskID)
@@ -197,6 +200,7 @@ namespace NorneRio.Views
                         break;
                     }
                 }
+                Monitor.Exit(taskList);
                 Console.WriteLine("busyList size: " + busyList.Count.ToString());
             }
 
@@ -236,6 +240,7 @@ namespace NorneRio.Views
                 statusImgFailed.Visibility = Visibility.Visible;
 
                 // 移除busylist
+                Monitor.Enter(taskList);
                 for (int i = 0; i < busyList.Count; i++)
                 {
                     if (taskID == busyList[i].taskID)
@@ -244,6 +249,7 @@ namespace NorneRio.Views
                         break;
                     }
                 }
+                Monitor.Exit(taskList);
                 Console.WriteLine("busyList size: " + busyList.Count.ToString());
             }
 
@@ -358,8 +364,15 @@ namespace NorneRio.Views
                     string filename = item.Substring(offset + 1);
                     string pathname = item.Substring(0, offset);
 
-                    Aspose.Pdf.Document pdf1 = new Aspose.Pdf.Document(item);
-                    long pageNum = pdf1.Pages.Count();
+                    long pageNum = 0;
+                    try
+                    {
+                        Aspose.Pdf.Document pdf1 = new Aspose.Pdf.Document(item);
+                        pageNum = pdf1.Pages.Count();
+                    }
+                    catch (Exception)
+                    {
+                    }
                     string filesize = FileTools.FileSizeFormat(FileTools.GetFileSize(item));
 
                     int convertStart = 1;
@@ -569,6 +582,7 @@ namespace NorneRio.Views
                     ConvertBtn.IsEnabled = false;
 
                     // 创建任务
+                    Monitor.Enter(taskList);
                     for (int i = 0; i < listView.Items.Count; i++)
                     {
                         UserFileInfo fileInfo = (UserFileInfo)listView.Items[i];
@@ -589,6 +603,7 @@ namespace NorneRio.Views
                         }
                         
                     }
+                    Monitor.Exit(taskList);
                 }
                 
             }
@@ -610,8 +625,15 @@ namespace NorneRio.Views
                 if (fileType == "pdf")
                 {
                     fileNum++;
-                    Aspose.Pdf.Document pdf1 = new Aspose.Pdf.Document(item);
-                    long pageNum = pdf1.Pages.Count();
+                    long pageNum = 0;
+                    try
+                    {
+                        Aspose.Pdf.Document pdf1 = new Aspose.Pdf.Document(item);
+                        pageNum = pdf1.Pages.Count();
+                    }
+                    catch (Exception)
+                    {
+                    }
                     string filesize = FileTools.FileSizeFormat(FileTools.GetFileSize(item));
 
                     int convertStart = 1;
