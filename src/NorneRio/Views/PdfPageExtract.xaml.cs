@@ -16,7 +16,7 @@ using System.Threading;
 namespace NorneRio.Views
 {
     /// <summary>
-    /// pdfpageextract.xaml 的交互逻辑
+    /// PdfPageExtract.xaml 的交互逻辑
     /// </summary>
     public partial class PdfPageExtract : UserControl
     {
