@@ -96,7 +96,7 @@ namespace NorneRio.Views
                 UserFileInfo fileInfo = this.fileList[task.taskID];
                 Monitor.Exit(this.taskList);
                 string outputDir = ConfigTools.GetInstance().GetValue("Config.outputDir");
-                FileConvertPdf fileConvertPdf = new FileConvertPdf(this, fileInfo, outputDir, docFormat);
+                new FileConvertPdf(this, fileInfo, outputDir, docFormat);
             }
         }
 

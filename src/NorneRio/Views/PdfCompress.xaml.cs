@@ -61,7 +61,7 @@ namespace NorneRio.Views
                 UserFileInfo convertFile = fileList[curTask.taskID];
                 Monitor.Exit(taskList);
                 string outputDir = ConfigTools.GetInstance().GetValue("Config.outputDir");
-                PdfCompressFile cpdf = new PdfCompressFile(this, convertFile, outputDir, quality);
+                new PdfCompressFile(this, convertFile, outputDir, quality);
             }
         }
 

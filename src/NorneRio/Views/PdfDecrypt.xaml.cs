@@ -77,7 +77,7 @@ namespace NorneRio.Views
                 UserFileInfo userFileInfo = fileList[userTask.taskID];
                 Monitor.Exit(taskList);
                 String convertOutputDir = ConfigTools.GetInstance().GetValue("Config.outputDir");
-                PdfDecryptUser convert = new PdfDecryptUser(this, userFileInfo, convertOutputDir,password);
+                new PdfDecryptUser(this, userFileInfo, convertOutputDir, password);
             }
         }
 

@@ -84,7 +84,7 @@ namespace NorneRio.Views
                 UserFileInfo item = fileList[task.taskID];
                 Monitor.Exit(taskList);
                 String outputDir = ConfigTools.GetInstance().GetValue("Config.outputDir");
-                PdfPageExtractUser tmp = new PdfPageExtractUser(this, item, outputDir);
+                new PdfPageExtractUser(this, item, outputDir);
             }
         }
 

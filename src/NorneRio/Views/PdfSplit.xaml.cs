@@ -86,7 +86,7 @@ namespace NorneRio.Views
                 UserFileInfo fileInfo = fileList[task.taskID];
                 Monitor.Exit(taskList);
                 string outputDir = ConfigTools.GetInstance().GetValue("Config.outputDir");
-                PdfSplitUser pdf2wordUser = new PdfSplitUser(this, fileInfo, outputDir, splitNumber);
+                new PdfSplitUser(this, fileInfo, outputDir, splitNumber);
             }
         }
         #endregion

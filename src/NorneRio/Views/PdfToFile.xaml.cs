@@ -107,7 +107,7 @@ namespace NorneRio.Views
                 Monitor.Exit(taskList);
                 string toDir = ConfigTools.GetInstance().GetValue("Config.outputDir");
 
-                PdfConvertFile pcf = new PdfConvertFile(this, fileInfo, toDir, docFormat);
+                new PdfConvertFile(this, fileInfo, toDir, docFormat);
             }
         }
 

@@ -91,7 +91,7 @@ namespace NorneRio.Views
                 UserFileInfo info = fileList[task.taskID];
                 Monitor.Exit(taskList);
                 string outputDir = ConfigTools.GetInstance().GetValue("Config.outputDir");
-                PdfWatermarkUser pdfWatermarkUser = new PdfWatermarkUser(this, info, outputDir);
+                new PdfWatermarkUser(this, info, outputDir);
             }
 
         }
