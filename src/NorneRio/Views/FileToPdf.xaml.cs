@@ -379,12 +379,12 @@ namespace NorneRio.Views
 
             Window parent = Window.GetWindow(this);
             UserFileInfo fileInfo = (sender as Button).DataContext as UserFileInfo;
-            PdfPageChooseDialog dialog2 = new PdfPageChooseDialog(fileInfo);
-            dialog2.Owner = parent;
-            dialog2.WindowStartupLocation = WindowStartupLocation.CenterOwner;
-            if ((bool)dialog2.ShowDialog())
+            PdfPageChooseDialog pageDialog = new PdfPageChooseDialog(fileInfo);
+            pageDialog.Owner = parent;
+            pageDialog.WindowStartupLocation = WindowStartupLocation.CenterOwner;
+            if ((bool)pageDialog.ShowDialog())
             {
-                fileInfo = dialog2.fileInfo;
+                fileInfo = pageDialog.fileInfo;
                 for (int i = 0; i < this.listView.Items.Count; i++)
                 {
                     UserFileInfo currFileInfo = this.listView.Items[i] as UserFileInfo;

@@ -17,13 +17,13 @@ namespace NorneRio.Views
             parent = obj;
         }
 
-        private void PDF_Convert_Excel_PPT_Checked(Object sender, RoutedEventArgs e)
+        private void PDF_Convert_PPT_PPT_Checked(Object sender, RoutedEventArgs e)
         {
             if (parent != null)
                 parent.docFormat = "ppt";
         }
 
-        private void PDF_Convert_Excel_PPTX_Checked(Object sender, RoutedEventArgs e)
+        private void PDF_Convert_PPT_PPTX_Checked(Object sender, RoutedEventArgs e)
         {
             if ( parent != null )
                 parent.docFormat = "pptx";

@@ -142,22 +142,22 @@ namespace NorneRio.Views
         {
             // 匹配文件
             UserFileInfo userFile = null;
-            bool isExsist = false;
+            bool isExist = false;
             for (int i = 0; i < listView.Items.Count; i++)
             {
                 userFile = (UserFileInfo)listView.Items[i];
                 if (taskID == userFile.seq)
                 {
-                    isExsist = true;
+                    isExist = true;
                     break;
                 }
             }
-            if (isExsist)
+            if (isExist)
             {
                 ListViewItem lvItem = listView.ItemContainerGenerator.ContainerFromItem(userFile) as ListViewItem;
-                Image convertStatus = (Image)FindChildByName<Image>(lvItem, "ConvertStatus");
-                Image statusImgSuccess = (Image)FindChildByName<Image>(lvItem, "ConvertStatusSuccess");
-                Image statusImgFailed = (Image)FindChildByName<Image>(lvItem, "ConvertStatusFailed");
+                Image convertStatus = FindChildByName<Image>(lvItem, "ConvertStatus");
+                Image statusImgSuccess = FindChildByName<Image>(lvItem, "ConvertStatusSuccess");
+                Image statusImgFailed = FindChildByName<Image>(lvItem, "ConvertStatusFailed");
 
                 statusImgSuccess.Visibility = Visibility.Hidden;
                 statusImgFailed.Visibility = Visibility.Hidden;
@@ -169,22 +169,22 @@ namespace NorneRio.Views
         {
             // 匹配文件
             UserFileInfo userFile = null;
-            bool isExsist = false;
+            bool isExist = false;
             for (int i = 0; i < listView.Items.Count; i++)
             {
                 userFile = (UserFileInfo)listView.Items[i];
                 if (taskID == userFile.seq)
                 {
-                    isExsist = true;
+                    isExist = true;
                     break;
                 }
             }
-            if (isExsist)
+            if (isExist)
             {
                 ListViewItem lvItem = listView.ItemContainerGenerator.ContainerFromItem(userFile) as ListViewItem;
-                Image convertStatus = (Image)FindChildByName<Image>(lvItem, "ConvertStatus");
-                Image statusImgSuccess = (Image)FindChildByName<Image>(lvItem, "ConvertStatusSuccess");
-                Image statusImgFailed = (Image)FindChildByName<Image>(lvItem, "ConvertStatusFailed");
+                Image convertStatus = FindChildByName<Image>(lvItem, "ConvertStatus");
+                Image statusImgSuccess = FindChildByName<Image>(lvItem, "ConvertStatusSuccess");
+                Image statusImgFailed = FindChildByName<Image>(lvItem, "ConvertStatusFailed");
 
                 convertStatus.Visibility = Visibility.Hidden;
                 statusImgFailed.Visibility = Visibility.Hidden;
@@ -218,22 +218,22 @@ namespace NorneRio.Views
         {
             // 匹配文件
             UserFileInfo userFile = null;
-            bool isExsist = false;
+            bool isExist = false;
             for (int i = 0; i < listView.Items.Count; i++)
             {
                 userFile = (UserFileInfo)listView.Items[i];
                 if (taskID == userFile.seq)
                 {
-                    isExsist = true;
+                    isExist = true;
                     break;
                 }
             }
-            if (isExsist)
+            if (isExist)
             {
                 ListViewItem lvItem = listView.ItemContainerGenerator.ContainerFromItem(userFile) as ListViewItem;
-                Image convertStatus = (Image)FindChildByName<Image>(lvItem, "ConvertStatus");
-                Image statusImgSuccess = (Image)FindChildByName<Image>(lvItem, "ConvertStatusSuccess");
-                Image statusImgFailed = (Image)FindChildByName<Image>(lvItem, "ConvertStatusFailed");
+                Image convertStatus = FindChildByName<Image>(lvItem, "ConvertStatus");
+                Image statusImgSuccess = FindChildByName<Image>(lvItem, "ConvertStatusSuccess");
+                Image statusImgFailed = FindChildByName<Image>(lvItem, "ConvertStatusFailed");
 
                 convertStatus.Visibility = Visibility.Hidden;
                 statusImgSuccess.Visibility = Visibility.Hidden;
@@ -288,9 +288,9 @@ namespace NorneRio.Views
 
             // 启动任务线程
             ThreadStart threadWork = new ThreadStart(TaskThreadFunc);
-            Thread testThread = new Thread(threadWork);
-            testThread.IsBackground = true;
-            testThread.Start();
+            Thread thread = new Thread(threadWork);
+            thread.IsBackground = true;
+            thread.Start();
 
         }
 
@@ -308,10 +308,10 @@ namespace NorneRio.Views
                 }
             }
             Window parentWindow = Window.GetWindow(this);
-            UserMessageBox ts = new UserMessageBox("当前有任务正在处理!");
-            ts.Owner = parentWindow;
-            ts.WindowStartupLocation = WindowStartupLocation.CenterOwner;
-            ts.ShowDialog();
+            UserMessageBox messageBox = new UserMessageBox("当前有任务正在处理!");
+            messageBox.Owner = parentWindow;
+            messageBox.WindowStartupLocation = WindowStartupLocation.CenterOwner;
+            messageBox.ShowDialog();
         }
 
         // PDF压缩文件项拖拽响应函数
@@ -356,7 +356,7 @@ namespace NorneRio.Views
             openFileDialog.DereferenceLinks = true;
 
             // 判断用户是否点击"确认选择"
-            if (((bool)(openFileDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)))
+            if (openFileDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
                 foreach(string item in openFileDialog.FileNames)
                 {
@@ -364,11 +364,11 @@ namespace NorneRio.Views
                     string filename = item.Substring(offset + 1);
                     string pathname = item.Substring(0, offset);
 
-                    long pageNum = 0;
+                    int pageNum = 0;
                     try
                     {
-                        Aspose.Pdf.Document pdf1 = new Aspose.Pdf.Document(item);
-                        pageNum = pdf1.Pages.Count();
+                        Aspose.Pdf.Document pdf = new Aspose.Pdf.Document(item);
+                        pageNum = pdf.Pages.Count();
                     }
                     catch (Exception)
                     {
@@ -376,8 +376,8 @@ namespace NorneRio.Views
                     string filesize = FileTools.FileSizeFormat(FileTools.GetFileSize(item));
 
                     int convertStart = 1;
-                    int convertEnd = (int)pageNum;
-                    UserFileInfo userFile = new UserFileInfo(seq, filename, pathname, filesize, (int)pageNum, convertStart, convertEnd);
+                    int convertEnd = pageNum;
+                    UserFileInfo userFile = new UserFileInfo(seq, filename, pathname, filesize, pageNum, convertStart, convertEnd);
                     listView.Items.Add(userFile);
                     fileList.Add(userFile);
                     seq++;
@@ -411,10 +411,10 @@ namespace NorneRio.Views
                     else
                     {
                         parentWindow = Window.GetWindow(this);
-                        LoginDialog l = new LoginDialog(mainWindow);
-                        l.Owner = parentWindow;
-                        l.WindowStartupLocation = WindowStartupLocation.CenterOwner;
-                        l.ShowDialog();
+                        LoginDialog loginDialog = new LoginDialog(mainWindow);
+                        loginDialog.Owner = parentWindow;
+                        loginDialog.WindowStartupLocation = WindowStartupLocation.CenterOwner;
+                        loginDialog.ShowDialog();
                     }
                 }
                 return;
@@ -424,8 +424,8 @@ namespace NorneRio.Views
             PdfPageChooseDialog pdfPageChooseDialog = new PdfPageChooseDialog(fileInfo);
             pdfPageChooseDialog.Owner = window;
             pdfPageChooseDialog.WindowStartupLocation = WindowStartupLocation.CenterOwner;
-            bool? result1 = pdfPageChooseDialog.ShowDialog();
-            if ((bool)result1)
+            bool? pageResult = pdfPageChooseDialog.ShowDialog();
+            if ((bool)pageResult)
             {
                 fileInfo = pdfPageChooseDialog.fileInfo;
                 for (int i = 0; i < listView.Items.Count; i++)
@@ -495,10 +495,10 @@ namespace NorneRio.Views
                 }
             }
             Window parentWindow = Window.GetWindow(this);
-            UserMessageBox ts = new UserMessageBox("当前有任务正在处理!");
-            ts.Owner = parentWindow;
-            ts.WindowStartupLocation = WindowStartupLocation.CenterOwner;
-            ts.ShowDialog();
+            UserMessageBox messageBox = new UserMessageBox("当前有任务正在处理!");
+            messageBox.Owner = parentWindow;
+            messageBox.WindowStartupLocation = WindowStartupLocation.CenterOwner;
+            messageBox.ShowDialog();
         }
 
         // 清空文件列表
@@ -515,10 +515,10 @@ namespace NorneRio.Views
                 }
             }
             Window parentWindow = Window.GetWindow(this);
-            UserMessageBox ts = new UserMessageBox("当前有任务正在处理!");
-            ts.Owner = parentWindow;
-            ts.WindowStartupLocation = WindowStartupLocation.CenterOwner;
-            ts.ShowDialog();
+            UserMessageBox messageBox = new UserMessageBox("当前有任务正在处理!");
+            messageBox.Owner = parentWindow;
+            messageBox.WindowStartupLocation = WindowStartupLocation.CenterOwner;
+            messageBox.ShowDialog();
         }
 
         // 开始转换
@@ -526,11 +526,11 @@ namespace NorneRio.Views
         {
             if (listView.Items.Count == 0)
             {
-                Window parentWindow1 = Window.GetWindow(this);
-                UserMessageBox userMs = new UserMessageBox("请先添加文件!");
-                userMs.Owner = parentWindow1;
-                userMs.WindowStartupLocation = WindowStartupLocation.CenterOwner;
-                userMs.ShowDialog();
+                Window parentWindow = Window.GetWindow(this);
+                UserMessageBox messageBox = new UserMessageBox("请先添加文件!");
+                messageBox.Owner = parentWindow;
+                messageBox.WindowStartupLocation = WindowStartupLocation.CenterOwner;
+                messageBox.ShowDialog();
                 return;
             }
             if (listView.Items.Count > 0)
@@ -539,10 +539,10 @@ namespace NorneRio.Views
                 if (!userManager.isLogin())
                 {
                     Window parentWindow = Window.GetWindow(this);
-                    LoginDialog payDialog = new LoginDialog(mainWindow);
-                    payDialog.Owner = parentWindow;
-                    payDialog.WindowStartupLocation = WindowStartupLocation.CenterOwner;
-                    payDialog.ShowDialog();
+                    LoginDialog loginDialog = new LoginDialog(mainWindow);
+                    loginDialog.Owner = parentWindow;
+                    loginDialog.WindowStartupLocation = WindowStartupLocation.CenterOwner;
+                    loginDialog.ShowDialog();
                     return;
                 }
                 else
@@ -569,10 +569,10 @@ namespace NorneRio.Views
                                 else
                                 {
                                     parentWindow = Window.GetWindow(this);
-                                    LoginDialog l = new LoginDialog(mainWindow);
-                                    l.Owner = parentWindow;
-                                    l.WindowStartupLocation = WindowStartupLocation.CenterOwner;
-                                    l.ShowDialog();
+                                    LoginDialog loginDialog = new LoginDialog(mainWindow);
+                                    loginDialog.Owner = parentWindow;
+                                    loginDialog.WindowStartupLocation = WindowStartupLocation.CenterOwner;
+                                    loginDialog.ShowDialog();
                                 }
                             }
                             return;
@@ -588,7 +588,7 @@ namespace NorneRio.Views
                         UserFileInfo fileInfo = (UserFileInfo)listView.Items[i];
                         bool repeat = false;
                         UserTask task = new UserTask();
-                        task.taskID = (fileInfo).seq;
+                        task.taskID = fileInfo.seq;
                         for (int j = 0; j < taskList.Count; j++)
                         {
                             if(taskList[j].taskID == task.taskID)
@@ -625,11 +625,11 @@ namespace NorneRio.Views
                 if (fileType == "pdf")
                 {
                     fileNum++;
-                    long pageNum = 0;
+                    int pageNum = 0;
                     try
                     {
-                        Aspose.Pdf.Document pdf1 = new Aspose.Pdf.Document(item);
-                        pageNum = pdf1.Pages.Count();
+                        Aspose.Pdf.Document pdf = new Aspose.Pdf.Document(item);
+                        pageNum = pdf.Pages.Count();
                     }
                     catch (Exception)
                     {
@@ -637,9 +637,9 @@ namespace NorneRio.Views
                     string filesize = FileTools.FileSizeFormat(FileTools.GetFileSize(item));
 
                     int convertStart = 1;
-                    int convertEnd = (int)pageNum;
+                    int convertEnd = pageNum;
 
-                    UserFileInfo userFile = new UserFileInfo(seq, filename, pathname, filesize, (int)pageNum, convertStart, convertEnd);
+                    UserFileInfo userFile = new UserFileInfo(seq, filename, pathname, filesize, pageNum, convertStart, convertEnd);
                     listView.Items.Add(userFile);
                     fileList.Add(userFile);
                     seq++;

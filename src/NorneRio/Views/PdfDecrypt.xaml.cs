@@ -186,7 +186,7 @@ namespace NorneRio.Views
             }
             if (mark)
             {
-                ListViewItem item = (listView.ItemContainerGenerator.ContainerFromItem(userFileInfo) as ListViewItem);
+                ListViewItem item = listView.ItemContainerGenerator.ContainerFromItem(userFileInfo) as ListViewItem;
                 Image convertImg = PdfDecrypt.FindChildByName<System.Windows.Controls.Image>(item, "ConvertStatus");
                 Image convertImgS = PdfDecrypt.FindChildByName<System.Windows.Controls.Image>(item, "ConvertStatusSuccess");
                 Image convertImgF = PdfDecrypt.FindChildByName<System.Windows.Controls.Image>(item, "ConvertStatusFailed");
@@ -207,7 +207,7 @@ namespace NorneRio.Views
             }
             if (mark)
             {
-                ListViewItem item = (listView.ItemContainerGenerator.ContainerFromItem(userFileInfo) as ListViewItem);
+                ListViewItem item = listView.ItemContainerGenerator.ContainerFromItem(userFileInfo) as ListViewItem;
                 Image convertImg = PdfDecrypt.FindChildByName<System.Windows.Controls.Image>(item, "ConvertStatus");
                 Image convertImgS = PdfDecrypt.FindChildByName<System.Windows.Controls.Image>(item, "ConvertStatusSuccess");
                 Image convertImgF = PdfDecrypt.FindChildByName<System.Windows.Controls.Image>(item, "ConvertStatusFailed");
@@ -242,7 +242,7 @@ namespace NorneRio.Views
             }
             if (mark)
             {
-                ListViewItem item = (listView.ItemContainerGenerator.ContainerFromItem(userFileInfo) as ListViewItem);
+                ListViewItem item = listView.ItemContainerGenerator.ContainerFromItem(userFileInfo) as ListViewItem;
                 Image convertImg = PdfDecrypt.FindChildByName<System.Windows.Controls.Image>(item, "ConvertStatus");
                 Image convertImgS = PdfDecrypt.FindChildByName<System.Windows.Controls.Image>(item, "ConvertStatusSuccess");
                 Image convertImgF = PdfDecrypt.FindChildByName<System.Windows.Controls.Image>(item, "ConvertStatusFailed");
@@ -268,7 +268,7 @@ namespace NorneRio.Views
         }
         #endregion
 
-        #region 投招电击事件
+        #region 按钮点击事件
         private void Btn_Back_Click(object sender, RoutedEventArgs e)
         {
             if (taskList.Count == 0 && busyList.Count == 0)
@@ -304,9 +304,9 @@ namespace NorneRio.Views
             {
                 foreach (string path in fileDialog.FileNames)
                 {
-                    int blackIndex = path.LastIndexOf('\\');
-                    String name = path.Substring(blackIndex + 1);
-                    String basePath = path.Substring(0, blackIndex);
+                    int slashIndex = path.LastIndexOf('\\');
+                    String name = path.Substring(slashIndex + 1);
+                    String basePath = path.Substring(0, slashIndex);
                     int dotIndex = name.LastIndexOf('.');
                     int count = 0;
                     if (name.Substring(dotIndex + 1).ToLower() == "pdf")
@@ -403,10 +403,10 @@ namespace NorneRio.Views
             }
             return;
         }
-        #endregion 投招点击事件
+        #endregion 按钮点击事件
 
 
-        #region 投招解除密码操作
+        #region 解除密码操作
         private void PDF_Convert_Click(object sender, RoutedEventArgs e)
         {
             if (listView.Items.Count == 0)
@@ -504,9 +504,9 @@ namespace NorneRio.Views
             int supCount = 0; //支持的文件类型计数
             foreach (String path in allFiles)
             {
-                int blackIndex = path.LastIndexOf('\\');
-                String name = path.Substring(blackIndex + 1);
-                String basePath = path.Substring(0, blackIndex);
+                int slashIndex = path.LastIndexOf('\\');
+                String name = path.Substring(slashIndex + 1);
+                String basePath = path.Substring(0, slashIndex);
                 int dotIndex = name.LastIndexOf('.');
 
                 if (name.Substring(dotIndex + 1).ToLower() == "pdf")

@@ -49,9 +49,9 @@ namespace NorneRio.Views {
 
 
             // 任务线程
-            Thread TaskThread = new Thread(new ThreadStart(TaskThreadFunc));
-            TaskThread.IsBackground = true;
-            TaskThread.Start();
+            Thread taskThread = new Thread(new ThreadStart(TaskThreadFunc));
+            taskThread.IsBackground = true;
+            taskThread.Start();
         }
 
         // 任务处理线程
@@ -443,10 +443,10 @@ namespace NorneRio.Views {
                         } else {
                             // 提示登录窗口
                             owner = Window.GetWindow(this);
-                            LoginDialog dialog2 = new LoginDialog(mainWindow);
-                            dialog2.Owner = owner;
-                            dialog2.WindowStartupLocation = WindowStartupLocation.CenterOwner;
-                            dialog2.ShowDialog();
+                            LoginDialog loginDialog = new LoginDialog(mainWindow);
+                            loginDialog.Owner = owner;
+                            loginDialog.WindowStartupLocation = WindowStartupLocation.CenterOwner;
+                            loginDialog.ShowDialog();
                             return;
                         }
                     }

@@ -152,9 +152,9 @@ using System.Linq;
               {
                   ListViewItem listViewItem = listView.ItemContainerGenerator.ContainerFromItem(fileInfo) as ListViewItem;
                   var statusIcon = FindChildByName<Image>(listViewItem, "ConvertStatus");
-                  var statusSucesss = FindChildByName<Image>(listViewItem, "ConvertStatusSuccess");
+                  var statusSuccess = FindChildByName<Image>(listViewItem, "ConvertStatusSuccess");
                   var statusFailed = FindChildByName<Image>(listViewItem, "ConvertStatusFailed");
-                  statusSucesss.Visibility = System.Windows.Visibility.Hidden;
+                  statusSuccess.Visibility = System.Windows.Visibility.Hidden;
                   statusFailed.Visibility = System.Windows.Visibility.Hidden;
                   statusIcon.Visibility = System.Windows.Visibility.Visible;
               }
@@ -178,11 +178,11 @@ using System.Linq;
               {
                   ListViewItem listViewItem = listView.ItemContainerGenerator.ContainerFromItem(fileInfo) as ListViewItem;
                   var statusIcon = FindChildByName<Image>(listViewItem, "ConvertStatus");
-                  var statusSucesss = FindChildByName<Image>(listViewItem, "ConvertStatusSuccess");
+                  var statusSuccess = FindChildByName<Image>(listViewItem, "ConvertStatusSuccess");
                   var statusFailed = FindChildByName<Image>(listViewItem, "ConvertStatusFailed");
                   statusIcon.Visibility = System.Windows.Visibility.Hidden;
                   statusFailed.Visibility = System.Windows.Visibility.Hidden;
-                  statusSucesss.Visibility = System.Windows.Visibility.Visible;
+                  statusSuccess.Visibility = System.Windows.Visibility.Visible;
               }
           }
 
@@ -204,10 +204,10 @@ using System.Linq;
               {
                   ListViewItem listViewItem = listView.ItemContainerGenerator.ContainerFromItem(fileInfo) as ListViewItem;
                   var statusIcon = FindChildByName<Image>(listViewItem, "ConvertStatus");
-                  var statusSucesss = FindChildByName<Image>(listViewItem, "ConvertStatusSuccess");
+                  var statusSuccess = FindChildByName<Image>(listViewItem, "ConvertStatusSuccess");
                   var statusFailed = FindChildByName<Image>(listViewItem, "ConvertStatusFailed");
                   statusIcon.Visibility = System.Windows.Visibility.Hidden;
-                  statusSucesss.Visibility = System.Windows.Visibility.Hidden;
+                  statusSuccess.Visibility = System.Windows.Visibility.Hidden;
                   statusFailed.Visibility = System.Windows.Visibility.Visible;
               }
           }
@@ -550,12 +550,12 @@ using System.Linq;
 
           private void Button_Drop(object sender, DragEventArgs e)
           {
-              string[] url = (string[])e.Data.GetData(System.Windows.DataFormats.FileDrop);
+              string[] paths = (string[])e.Data.GetData(System.Windows.DataFormats.FileDrop);
               int pdfFileNum = 0;
 
-              for (int i = 0; i < url.Length; i++)
+              for (int i = 0; i < paths.Length; i++)
               {
-                  var path = url[i];
+                  var path = paths[i];
                   int len = path.LastIndexOf('\\');
 
                   string[] sArray = { path.Substring(len + 1), path.Substring(0, len) };

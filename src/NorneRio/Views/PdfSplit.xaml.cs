@@ -477,7 +477,7 @@ namespace NorneRio.Views
                 userMsgBox.ShowDialog();
                 return;
             }
-            else if(!FunctionTools.IsNumeric(strPageSplit) || !FunctionTools.IsNumeric(strPageSplit))
+            else if(!FunctionTools.IsNumeric(strPageSplit))
             {
                 Window w = Window.GetWindow(this);
                 UserMessageBox userMsgBox = new UserMessageBox("拆分页数必须为数字!");

@@ -73,9 +73,9 @@ namespace NorneRio.Views
                 this.outputDir.Text = outputDirVal;
             }
 
-            Thread t1 = new Thread(new ThreadStart(TaskThreadFunc));
-            t1.IsBackground = true;
-            t1.Start();
+            Thread thread = new Thread(new ThreadStart(TaskThreadFunc));
+            thread.IsBackground = true;
+            thread.Start();
         }
 
         public void TaskThreadFunc()
@@ -309,11 +309,11 @@ namespace NorneRio.Views
             {
                 System.Windows.Controls.ListViewItem listViewItem = listView.ItemContainerGenerator.ContainerFromItem(nowObject) as System.Windows.Controls.ListViewItem;
                 Image statusImg = FindChildByName<Image>(listViewItem, "ConvertStatus");
-                Image statusImg2 = FindChildByName<Image>(listViewItem, "ConvertStatusSuccess");
-                Image statusImg3 = FindChildByName<Image>(listViewItem, "ConvertStatusFailed");
+                Image statusImgSuccess = FindChildByName<Image>(listViewItem, "ConvertStatusSuccess");
+                Image statusImgFailed = FindChildByName<Image>(listViewItem, "ConvertStatusFailed");
 
-                statusImg2.Visibility = Visibility.Hidden;
-                statusImg3.Visibility = Visibility.Hidden;
+                statusImgSuccess.Visibility = Visibility.Hidden;
+                statusImgFailed.Visibility = Visibility.Hidden;
 
                 statusImg.Visibility = Visibility.Visible;
             }
@@ -337,13 +337,13 @@ namespace NorneRio.Views
             {
                 System.Windows.Controls.ListViewItem listViewItem = listView.ItemContainerGenerator.ContainerFromItem(nowObject) as System.Windows.Controls.ListViewItem;
                 Image statusImg = FindChildByName<Image>(listViewItem, "ConvertStatus");
-                Image statusImg2 = FindChildByName<Image>(listViewItem, "ConvertStatusSuccess");
-                Image statusImg3 = FindChildByName<Image>(listViewItem, "ConvertStatusFailed");
+                Image statusImgSuccess = FindChildByName<Image>(listViewItem, "ConvertStatusSuccess");
+                Image statusImgFailed = FindChildByName<Image>(listViewItem, "ConvertStatusFailed");
 
                 statusImg.Visibility = Visibility.Hidden;
-                statusImg3.Visibility = Visibility.Hidden;
+                statusImgFailed.Visibility = Visibility.Hidden;
 
-                statusImg2.Visibility = Visibility.Visible;
+                statusImgSuccess.Visibility = Visibility.Visible;
 
                 Monitor.Enter(taskList);
                 for (int i = 0; i < busyList.Count; i++)
@@ -381,13 +381,13 @@ namespace NorneRio.Views
             {
                 System.Windows.Controls.ListViewItem listViewItem = listView.ItemContainerGenerator.ContainerFromItem(nowObject) as System.Windows.Controls.ListViewItem;
                 Image statusImg = FindChildByName<Image>(listViewItem, "ConvertStatus");
-                Image statusImg2 = FindChildByName<Image>(listViewItem, "ConvertStatusSuccess");
-                Image statusImg3 = FindChildByName<Image>(listViewItem, "ConvertStatusFailed");
+                Image statusImgSuccess = FindChildByName<Image>(listViewItem, "ConvertStatusSuccess");
+                Image statusImgFailed = FindChildByName<Image>(listViewItem, "ConvertStatusFailed");
 
                 statusImg.Visibility = Visibility.Hidden;
-                statusImg2.Visibility = Visibility.Hidden;
+                statusImgSuccess.Visibility = Visibility.Hidden;
 
-                statusImg3.Visibility = Visibility.Visible;
+                statusImgFailed.Visibility = Visibility.Visible;
 
 
                 Monitor.Enter(taskList);
@@ -650,11 +650,11 @@ namespace NorneRio.Views
                 {
                     UserFileInfo fileInfo = (UserFileInfo)listView.Items[i];
                     bool flag = false;
-                    UserTask nowObject = new UserTask();
-                    nowObject.taskID = fileInfo.seq;
+                    UserTask task = new UserTask();
+                    task.taskID = fileInfo.seq;
                     for (int j = 0; j < taskList.Count; j++)
                     {
-                        if (taskList[j].taskID == nowObject.taskID)
+                        if (taskList[j].taskID == task.taskID)
                         {
                             flag = true;
                             break;
@@ -663,7 +663,7 @@ namespace NorneRio.Views
 
                     if (!flag)
                     {
-                        this.taskList.Add(nowObject);
+                        this.taskList.Add(task);
                     }
                 }
                 Monitor.Exit(taskList);

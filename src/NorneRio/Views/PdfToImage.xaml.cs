@@ -88,9 +88,9 @@ namespace NorneRio.Views
 
             T childObj = null;
 
-            int childAccount = VisualTreeHelper.GetChildrenCount(parent);
+            int childCount = VisualTreeHelper.GetChildrenCount(parent);
 
-            for (int i = 0; i < childAccount; i++)
+            for (int i = 0; i < childCount; i++)
             {
                 DependencyObject child = VisualTreeHelper.GetChild(parent, i);
 
@@ -285,8 +285,8 @@ namespace NorneRio.Views
             }
             else
             {
-                Window woner = Window.GetWindow(this);
-                new UserMessageBox("当前有任务正在处理!") { Owner = woner, WindowStartupLocation = WindowStartupLocation.CenterOwner }.ShowDialog();
+                Window owner = Window.GetWindow(this);
+                new UserMessageBox("当前有任务正在处理!") { Owner = owner, WindowStartupLocation = WindowStartupLocation.CenterOwner }.ShowDialog();
             }
 		}
 
@@ -327,26 +327,26 @@ namespace NorneRio.Views
             UserManager userManager = UserManager.GetInstance();
             if (userManager.isVipAvailable != 1)
             {
-                Window woner = Window.GetWindow(this);
-                if (new VipCancelBox("该功能需要VIP会员才能使用!") { Owner = woner, WindowStartupLocation = WindowStartupLocation.CenterOwner }.ShowDialog().Value)
+                Window owner = Window.GetWindow(this);
+                if (new VipCancelBox("该功能需要VIP会员才能使用!") { Owner = owner, WindowStartupLocation = WindowStartupLocation.CenterOwner }.ShowDialog().Value)
                 {
                     if (userManager.isLogin())
                     {
-                        woner = Window.GetWindow(this);
-                        new PayDialog(this.mainWindow) { Owner = woner, WindowStartupLocation = WindowStartupLocation.CenterOwner }.ShowDialog();
+                        owner = Window.GetWindow(this);
+                        new PayDialog(this.mainWindow) { Owner = owner, WindowStartupLocation = WindowStartupLocation.CenterOwner }.ShowDialog();
                     }
                     else
                     {
-                        woner = Window.GetWindow(this);
-                        new LoginDialog(this.mainWindow) { Owner = woner, WindowStartupLocation = WindowStartupLocation.CenterOwner }.ShowDialog();
+                        owner = Window.GetWindow(this);
+                        new LoginDialog(this.mainWindow) { Owner = owner, WindowStartupLocation = WindowStartupLocation.CenterOwner }.ShowDialog();
                     }
                 }
                 return;
             }
-            Window woner2 = Window.GetWindow(this);
+            Window window = Window.GetWindow(this);
             UserFileInfo fileInfo = (sender as Button).DataContext as UserFileInfo;
             PdfPageChooseDialog pdfPageChooseDialog = new PdfPageChooseDialog(fileInfo);
-            pdfPageChooseDialog.Owner = woner2;
+            pdfPageChooseDialog.Owner = window;
             pdfPageChooseDialog.WindowStartupLocation = WindowStartupLocation.CenterOwner;
             if (pdfPageChooseDialog.ShowDialog().Value)
             {
@@ -457,8 +457,8 @@ namespace NorneRio.Views
             }
             else
             {
-                Window woner = Window.GetWindow(this);
-                new UserMessageBox("当前有任务正在处理!") { Owner = woner, WindowStartupLocation = WindowStartupLocation.CenterOwner }.ShowDialog();
+                Window owner = Window.GetWindow(this);
+                new UserMessageBox("当前有任务正在处理!") { Owner = owner, WindowStartupLocation = WindowStartupLocation.CenterOwner }.ShowDialog();
             }
         }
 
@@ -472,8 +472,8 @@ namespace NorneRio.Views
             }
             else
             {
-                Window woner = Window.GetWindow(this);
-                new UserMessageBox("当前有任务正在处理!") { Owner = woner, WindowStartupLocation = WindowStartupLocation.CenterOwner }.ShowDialog();
+                Window owner = Window.GetWindow(this);
+                new UserMessageBox("当前有任务正在处理!") { Owner = owner, WindowStartupLocation = WindowStartupLocation.CenterOwner }.ShowDialog();
             }
         }
 
@@ -481,32 +481,32 @@ namespace NorneRio.Views
 		{
 			if (this.listView.Items.Count == 0)
 			{
-                Window woner = Window.GetWindow(this);
-                new UserMessageBox("请先添加文件!") { Owner = woner, WindowStartupLocation = WindowStartupLocation.CenterOwner }.ShowDialog();
+                Window owner = Window.GetWindow(this);
+                new UserMessageBox("请先添加文件!") { Owner = owner, WindowStartupLocation = WindowStartupLocation.CenterOwner }.ShowDialog();
             }
             else if (this.listView.Items.Count > 0)
 			{
                 UserManager userManager = UserManager.GetInstance();
                 if (!userManager.isLogin())
                 {
-                    Window woner = Window.GetWindow(this);
-                    new LoginDialog(mainWindow) { Owner = woner, WindowStartupLocation = WindowStartupLocation.CenterOwner }.ShowDialog();
+                    Window owner = Window.GetWindow(this);
+                    new LoginDialog(mainWindow) { Owner = owner, WindowStartupLocation = WindowStartupLocation.CenterOwner }.ShowDialog();
                     return;
                 }
                 if (userManager.isVipAvailable != 1)
                 {
-                    Window woner = Window.GetWindow(this);
-                    if (new VipComfirmBox("非VIP会员只能转前三页!") { Owner = woner, WindowStartupLocation = WindowStartupLocation.CenterOwner }.ShowDialog().Value)
+                    Window owner = Window.GetWindow(this);
+                    if (new VipComfirmBox("非VIP会员只能转前三页!") { Owner = owner, WindowStartupLocation = WindowStartupLocation.CenterOwner }.ShowDialog().Value)
                     {
                         if (userManager.isLogin())
                         {
-                            woner = Window.GetWindow(this);
-                            new PayDialog(mainWindow) { Owner = woner, WindowStartupLocation = WindowStartupLocation.CenterOwner }.ShowDialog();
+                            owner = Window.GetWindow(this);
+                            new PayDialog(mainWindow) { Owner = owner, WindowStartupLocation = WindowStartupLocation.CenterOwner }.ShowDialog();
                         }
                         else
                         {
-                            woner = Window.GetWindow(this);
-                            new LoginDialog(mainWindow) { Owner = woner, WindowStartupLocation = WindowStartupLocation.CenterOwner }.ShowDialog();
+                            owner = Window.GetWindow(this);
+                            new LoginDialog(mainWindow) { Owner = owner, WindowStartupLocation = WindowStartupLocation.CenterOwner }.ShowDialog();
                         }
                         return;
                     }
