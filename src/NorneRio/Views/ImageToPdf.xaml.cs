@@ -76,7 +76,7 @@ namespace NorneRio.Views
                 Monitor.Enter(taskList);
                 while (taskList.Count == 0 || busyList.Count >= 3)
                 {
-                    Monitor.Wait(taskList, 1000); continue;
+                    Monitor.Wait(taskList, 1000);
                 }
 
                 if (isMerge == false)
@@ -160,12 +160,12 @@ namespace NorneRio.Views
             else
             {
                 Window owner = Window.GetWindow(this);
-                var uw = new UserMessageBox("当前有任务正在处理!")
+                var messageBox = new UserMessageBox("当前有任务正在处理!")
                 {
                     Owner = owner,
                     WindowStartupLocation = WindowStartupLocation.CenterOwner
                 };
-                uw.ShowDialog();
+                messageBox.ShowDialog();
 
             }
         }
@@ -199,13 +199,13 @@ namespace NorneRio.Views
                     int index = filePath.LastIndexOf('\\');
                     string fileName = filePath.Substring(index + 1);
                     string directory = filePath.Substring(0, index);
-                    int fileStatus = 0;
+                    int pageCount = 0;
                     string fileSizeStr = FileTools.FileSizeFormat(FileTools.GetFileSize(filePath));
 
 
-                    int convertStatus = 0;
-                    int progressBar = 0;
-                    UserFileInfo userFileInfo = new UserFileInfo(seq, fileName, directory, fileSizeStr, fileStatus, convertStatus, progressBar);
+                    int startPage = 0;
+                    int endPage = 0;
+                    UserFileInfo userFileInfo = new UserFileInfo(seq, fileName, directory, fileSizeStr, pageCount, startPage, endPage);
                     listView.Items.Add(userFileInfo);
                     fileList.Add(userFileInfo);
                     ++seq;
@@ -225,7 +225,7 @@ namespace NorneRio.Views
             UserFileInfo currentFile = (sender as System.Windows.Controls.Button).DataContext as UserFileInfo;
             UserFileInfo swapFile = null;
             UserFileInfo iterFile;
-            UserFileInfo AFile = null;
+            UserFileInfo foundFile = null;
             bool isFind = false;
             int currentIndex = 0;
             for (int i = 0; i < listView.Items.Count; ++i)
@@ -234,7 +234,7 @@ namespace NorneRio.Views
                 if (currentFile.seq == iterFile.seq)
                 {
                     isFind = true;
-                    AFile = iterFile;
+                    foundFile = iterFile;
                     currentIndex = i;
                     if (i == 0)
                     {
@@ -247,7 +247,7 @@ namespace NorneRio.Views
             if (isFind)
             {
                 listView.Items[currentIndex] = swapFile;
-                listView.Items[currentIndex - 1] = AFile;
+                listView.Items[currentIndex - 1] = foundFile;
                 listView.Items.Refresh();
             }
         }
@@ -262,7 +262,7 @@ namespace NorneRio.Views
             UserFileInfo currentFile = (sender as System.Windows.Controls.Button).DataContext as UserFileInfo;
             UserFileInfo swapFile = null;
             UserFileInfo iterFile;
-            UserFileInfo AFile = null;
+            UserFileInfo foundFile = null;
             bool isFind = false;
             int currentIndex = 0;
             for (int i = 0; i < listView.Items.Count; ++i)
@@ -271,7 +271,7 @@ namespace NorneRio.Views
                 if (currentFile.seq == iterFile.seq)
                 {
                     isFind = true;
-                    AFile = iterFile;
+                    foundFile = iterFile;
                     currentIndex = i;
                     if (++i == listView.Items.Count) { return; }
                     swapFile = (UserFileInfo)listView.Items[i];
@@ -281,7 +281,7 @@ namespace NorneRio.Views
             if (isFind)
             {
                 listView.Items[currentIndex] = swapFile;
-                listView.Items[currentIndex + 1] = AFile;
+                listView.Items[currentIndex + 1] = foundFile;
                 listView.Items.Refresh();
             }
 
@@ -356,12 +356,12 @@ namespace NorneRio.Views
             else
             {
                 Window owner = Window.GetWindow(this);
-                var uw = new UserMessageBox("当前有任务正在处理!")
+                var messageBox = new UserMessageBox("当前有任务正在处理!")
                 {
                     Owner = owner,
                     WindowStartupLocation = WindowStartupLocation.CenterOwner
                 };
-                uw.ShowDialog();
+                messageBox.ShowDialog();
             }
         }
 
@@ -381,12 +381,12 @@ namespace NorneRio.Views
             else
             {
                 Window owner = Window.GetWindow(this);
-                var uw = new UserMessageBox("当前有任务正在处理!")
+                var messageBox = new UserMessageBox("当前有任务正在处理!")
                 {
                     Owner = owner,
                     WindowStartupLocation = WindowStartupLocation.CenterOwner
                 };
-                uw.ShowDialog();
+                messageBox.ShowDialog();
             }
         }
 
@@ -400,12 +400,12 @@ namespace NorneRio.Views
             if (listView.Items.Count == 0)
             {
                 Window owner = Window.GetWindow(this);
-                var uw = new UserMessageBox("请先添加文件!")
+                var messageBox = new UserMessageBox("请先添加文件!")
                 {
                     Owner = owner,
                     WindowStartupLocation = WindowStartupLocation.CenterOwner
                 };
-                uw.ShowDialog();
+                messageBox.ShowDialog();
             }
             else
             {
@@ -426,13 +426,13 @@ namespace NorneRio.Views
                     if (um.isVipAvailable != 1)
                     {
                         Window owner = Window.GetWindow(this);
-                        var uw = new VipComfirmBox("非VIP会员只能转前2张图片!")
+                        var vipBox = new VipComfirmBox("非VIP会员只能转前2张图片!")
                         {
                             Owner = owner,
                             WindowStartupLocation = WindowStartupLocation.CenterOwner
                         };
-                        var rt = uw.ShowDialog();
-                        if (rt != null && (bool)rt)
+                        var result = vipBox.ShowDialog();
+                        if (result != null && (bool)result)
                         {
                             if (um.isLogin())
                             {
@@ -462,7 +462,7 @@ namespace NorneRio.Views
                     {
                         UserFileInfo userFileInfo = (UserFileInfo)listView.Items[i];
                         //创建任务
-                        bool newTask = false;
+                        bool taskExist = false;
                         UserTask task = new UserTask();
                         task.taskID = userFileInfo.seq;
                         if (um.isVipAvailable != 1 && i >= 2)
@@ -472,10 +472,10 @@ namespace NorneRio.Views
                         for (int k = 0; k < taskList.Count; ++k)
                             if (taskList[k].taskID == task.taskID)
                             {
-                                newTask = true;
+                                taskExist = true;
                                 break;
                             }
-                        if (!newTask)
+                        if (!taskExist)
                         {
                             taskList.Add(task);
                         }
@@ -798,11 +798,11 @@ namespace NorneRio.Views
                 if (suffix == "jpg" || suffix == "jpeg" || suffix == "png" || suffix == "bmp" || suffix == "tiff" || suffix == "emf")
                 {
                     fileNum += 1;
-                    int fileStatus = 0;
+                    int pageCount = 0;
                     string fileSizeStr = FileTools.FileSizeFormat(FileTools.GetFileSize(filePath));
-                    int convertStatus = 0;
-                    int progressBar = 0;
-                    UserFileInfo userFileInfo = new UserFileInfo(seq, fileName, directory, fileSizeStr, fileStatus, convertStatus, progressBar);
+                    int startPage = 0;
+                    int endPage = 0;
+                    UserFileInfo userFileInfo = new UserFileInfo(seq, fileName, directory, fileSizeStr, pageCount, startPage, endPage);
                     listView.Items.Add(userFileInfo);
                     fileList.Add(userFileInfo);
                     ++seq;

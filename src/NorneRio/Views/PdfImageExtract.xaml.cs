@@ -159,10 +159,10 @@ namespace NorneRio.Views
             }
             if (found)
             {
-                var item = (ListViewItem)(listView.ItemContainerGenerator.ContainerFromItem(userFileInfo));
-                var convertImage = FindChildByName<Image>(item, "ConvertStatus") as Image;
-                var successImage = FindChildByName<Image>(item, "ConvertStatusSuccess") as Image;
-                var failedImage = FindChildByName<Image>(item, "ConvertStatusFailed") as Image;
+                var item = (ListViewItem)listView.ItemContainerGenerator.ContainerFromItem(userFileInfo);
+                var convertImage = FindChildByName<Image>(item, "ConvertStatus");
+                var successImage = FindChildByName<Image>(item, "ConvertStatusSuccess");
+                var failedImage = FindChildByName<Image>(item, "ConvertStatusFailed");
                 successImage.Visibility = Visibility.Hidden;
                 failedImage.Visibility = Visibility.Hidden;
                 convertImage.Visibility = Visibility.Visible;
@@ -185,10 +185,10 @@ namespace NorneRio.Views
             }
             if (found)
             {
-                var item = (ListViewItem)(listView.ItemContainerGenerator.ContainerFromItem(userFileInfo));
-                var convertImage = FindChildByName<Image>(item, "ConvertStatus") as Image;
-                var successImage = FindChildByName<Image>(item, "ConvertStatusSuccess") as Image;
-                var failedImage = FindChildByName<Image>(item, "ConvertStatusFailed") as Image;
+                var item = (ListViewItem)listView.ItemContainerGenerator.ContainerFromItem(userFileInfo);
+                var convertImage = FindChildByName<Image>(item, "ConvertStatus");
+                var successImage = FindChildByName<Image>(item, "ConvertStatusSuccess");
+                var failedImage = FindChildByName<Image>(item, "ConvertStatusFailed");
                 convertImage.Visibility = Visibility.Hidden;
                 failedImage.Visibility = Visibility.Hidden;
                 successImage.Visibility = Visibility.Visible;
@@ -225,10 +225,10 @@ namespace NorneRio.Views
             }
             if (found)
             {
-                var item = (ListViewItem)(listView.ItemContainerGenerator.ContainerFromItem(userFileInfo));
-                var convertImage = FindChildByName<Image>(item, "ConvertStatus") as Image;
-                var successImage = FindChildByName<Image>(item, "ConvertStatusSuccess") as Image;
-                var failedImage = FindChildByName<Image>(item, "ConvertStatusFailed") as Image;
+                var item = (ListViewItem)listView.ItemContainerGenerator.ContainerFromItem(userFileInfo);
+                var convertImage = FindChildByName<Image>(item, "ConvertStatus");
+                var successImage = FindChildByName<Image>(item, "ConvertStatusSuccess");
+                var failedImage = FindChildByName<Image>(item, "ConvertStatusFailed");
                 convertImage.Visibility = Visibility.Hidden;
                 successImage.Visibility = Visibility.Hidden;
                 failedImage.Visibility = Visibility.Visible;
@@ -279,9 +279,9 @@ namespace NorneRio.Views
 
             this.outputDir.Text = outputDir;
 
-            var CThread = new Thread(TaskThreadFunc);
-            CThread.IsBackground = true;
-            CThread.Start();
+            var thread = new Thread(TaskThreadFunc);
+            thread.IsBackground = true;
+            thread.Start();
         }
 
         private void Btn_Back_Click(object sender, RoutedEventArgs e)
@@ -324,7 +324,7 @@ namespace NorneRio.Views
 
                 for (int i = 0; i < fileList.Count; i++)
                 {
-                    var it = fileList[i] as UserFileInfo;
+                    var it = fileList[i];
                     if (userFileInfo.seq == it.seq)
                     {
                         fileList[i] = userFileInfo;

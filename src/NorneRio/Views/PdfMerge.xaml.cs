@@ -313,9 +313,9 @@ using System.Linq;
                       //获取文件大小
                       string size = Class.FileTools.FileSizeFormat(Class.FileTools.GetFileSize(path));
 
-                      int convert = 0;
-                      int state = 0;
-                      DataModel.UserFileInfo userFile = new DataModel.UserFileInfo(seq, sArray[0], sArray[1], size, pagenum, convert, state);
+                      int startPage = 0;
+                      int endPage = 0;
+                      DataModel.UserFileInfo userFile = new DataModel.UserFileInfo(seq, sArray[0], sArray[1], size, pagenum, startPage, endPage);
                       listView.Items.Add(userFile);
                       fileList.Add(userFile);
                       seq++;
@@ -329,32 +329,32 @@ using System.Linq;
           private void Btn_MoveUp_Click(object sender, RoutedEventArgs e)
           {
               DataModel.UserFileInfo fileInfo = (sender as System.Windows.Controls.Button).DataContext as DataModel.UserFileInfo;
-              DataModel.UserFileInfo Item = null;
-              DataModel.UserFileInfo ItemUp = null;
+              DataModel.UserFileInfo swapItem = null;
+              DataModel.UserFileInfo foundItem = null;
               bool find = false;
               int findIndex = 0;
               for (int i = 0; i < listView.Items.Count; i++)
               {
-                  DataModel.UserFileInfo fileInfo2 = (DataModel.UserFileInfo)listView.Items[i];
-                  if (fileInfo.seq == fileInfo2.seq)
+                  DataModel.UserFileInfo currentFile = (DataModel.UserFileInfo)listView.Items[i];
+                  if (fileInfo.seq == currentFile.seq)
                   {
                       find = true;
-                      ItemUp = fileInfo2;
+                      foundItem = currentFile;
                       findIndex = i;
 
                       if (i == 0)
                       {
                           return;
                       }
-                      Item = (DataModel.UserFileInfo)listView.Items[i - 1];
+                      swapItem = (DataModel.UserFileInfo)listView.Items[i - 1];
                       break;
                   }
               }
 
               if (find == true)
               {
-                  listView.Items[findIndex] = Item;
-                  listView.Items[findIndex - 1] = ItemUp;
+                  listView.Items[findIndex] = swapItem;
+                  listView.Items[findIndex - 1] = foundItem;
                   listView.Items.Refresh();
               }
           }
@@ -362,32 +362,32 @@ using System.Linq;
           private void Btn_MoveDown_Click(object sender, RoutedEventArgs e)
           {
               DataModel.UserFileInfo fileInfo = (sender as System.Windows.Controls.Button).DataContext as DataModel.UserFileInfo;
-              DataModel.UserFileInfo ItemUp = null;
-              DataModel.UserFileInfo Item = null;
+              DataModel.UserFileInfo foundItem = null;
+              DataModel.UserFileInfo swapItem = null;
               bool find = false;
               int findIndex = 0;
               for (int i = 0; i < listView.Items.Count; i++)
               {
-                  DataModel.UserFileInfo fileInfo2 = (DataModel.UserFileInfo)listView.Items[i];
-                  if (fileInfo.seq == fileInfo2.seq)
+                  DataModel.UserFileInfo currentFile = (DataModel.UserFileInfo)listView.Items[i];
+                  if (fileInfo.seq == currentFile.seq)
                   {
                       find = true;
-                      ItemUp = fileInfo2;
+                      foundItem = currentFile;
                       findIndex = i;
 
                       if ((i + 1) == listView.Items.Count)
                       {
                           return;
                       }
-                      Item = (DataModel.UserFileInfo)listView.Items[i + 1];
+                      swapItem = (DataModel.UserFileInfo)listView.Items[i + 1];
                       break;
                   }
               }
 
               if (find == true)
               {
-                  listView.Items[findIndex] = Item;
-                  listView.Items[findIndex + 1] = ItemUp;
+                  listView.Items[findIndex] = swapItem;
+                  listView.Items[findIndex + 1] = foundItem;
                   listView.Items.Refresh();
               }
           }
@@ -579,9 +579,9 @@ using System.Linq;
                       //获取文件大小
                       string size = Class.FileTools.FileSizeFormat(Class.FileTools.GetFileSize(path));
 
-                      int convert = 0;
-                      int state = 0;
-                      DataModel.UserFileInfo userFile = new DataModel.UserFileInfo(seq, sArray[0], sArray[1], size, pagenum, convert, state);
+                      int startPage = 0;
+                      int endPage = 0;
+                      DataModel.UserFileInfo userFile = new DataModel.UserFileInfo(seq, sArray[0], sArray[1], size, pagenum, startPage, endPage);
                       listView.Items.Add(userFile);
                       fileList.Add(userFile);
                       seq++;

@@ -35,18 +35,18 @@ namespace NorneRio.Views
             this.mainWindow = mainWindow;
             this.seq = 0;
             this.mainTab = obj as System.Windows.Controls.Grid;
-            String v = ConfigTools.GetInstance().GetValue("Config.outputDir");
-            if (v.Length == 0)
+            String outputDir = ConfigTools.GetInstance().GetValue("Config.outputDir");
+            if (outputDir.Length == 0)
             {
                 String mydoc = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal);
-                v = mydoc + "\\NorneRio";
+                outputDir = mydoc + "\\NorneRio";
             }
-            if (!System.IO.Directory.Exists(v))
+            if (!System.IO.Directory.Exists(outputDir))
             {
-                System.IO.Directory.CreateDirectory(v);
+                System.IO.Directory.CreateDirectory(outputDir);
             }
-            ConfigTools.GetInstance().SetValue("Config.outputDir", v);
-            this.outputDir.Text = v;
+            ConfigTools.GetInstance().SetValue("Config.outputDir", outputDir);
+            this.outputDir.Text = outputDir;
 
             Thread thread = new Thread(TaskThreadFunc);
             thread.IsBackground = true;
@@ -188,8 +188,7 @@ namespace NorneRio.Views
             }
             if (found)
             {
-                var selectedIndex = listView.ItemContainerGenerator.ContainerFromItem(fileInfo);
-                ListViewItem listViewItem = selectedIndex as ListViewItem;
+                ListViewItem listViewItem = listView.ItemContainerGenerator.ContainerFromItem(fileInfo) as ListViewItem;
                 Image beginIcon = PdfPageExtract.FindChildByName<Image>(listViewItem, "ConvertStatus");
                 Image successIcon = PdfPageExtract.FindChildByName<Image>(listViewItem, "ConvertStatusSuccess");
                 Image failedIcon = PdfPageExtract.FindChildByName<Image>(listViewItem, "ConvertStatusFailed");
@@ -215,8 +214,7 @@ namespace NorneRio.Views
             }
             if (found)
             {
-                var selectedIndex = listView.ItemContainerGenerator.ContainerFromItem(fileInfo);
-                ListViewItem listViewItem = selectedIndex as ListViewItem;
+                ListViewItem listViewItem = listView.ItemContainerGenerator.ContainerFromItem(fileInfo) as ListViewItem;
                 Image beginIcon = PdfPageExtract.FindChildByName<Image>(listViewItem, "ConvertStatus");
                 Image successIcon = PdfPageExtract.FindChildByName<Image>(listViewItem, "ConvertStatusSuccess");
                 Image failedIcon = PdfPageExtract.FindChildByName<Image>(listViewItem, "ConvertStatusFailed");
@@ -256,8 +254,7 @@ namespace NorneRio.Views
             }
             if (found)
             {
-                var selectedIndex = listView.ItemContainerGenerator.ContainerFromItem(fileInfo);
-                ListViewItem listViewItem = selectedIndex as ListViewItem;
+                ListViewItem listViewItem = listView.ItemContainerGenerator.ContainerFromItem(fileInfo) as ListViewItem;
                 Image beginIcon = PdfPageExtract.FindChildByName<Image>(listViewItem, "ConvertStatus");
                 Image successIcon = PdfPageExtract.FindChildByName<Image>(listViewItem, "ConvertStatusSuccess");
                 Image failedIcon = PdfPageExtract.FindChildByName<Image>(listViewItem, "ConvertStatusFailed");
@@ -321,7 +318,7 @@ namespace NorneRio.Views
                 }
                 for(int i = 0; i < fileList.Count; i++)
                 {
-                    UserFileInfo item = fileList[i] as UserFileInfo;
+                    UserFileInfo item = fileList[i];
                     if (fileInfo.seq == item.seq)
                     {
                         fileList[i] = fileInfo;
@@ -344,13 +341,13 @@ namespace NorneRio.Views
             {
                 foreach (string file in ofd.FileNames)
                 {
-                    int j = file.LastIndexOf('\\');
-                    String com = file.Substring(j + 1);
-                    String path = file.Substring(0, j);
+                    int pos = file.LastIndexOf('\\');
+                    String fileName = file.Substring(pos + 1);
+                    String path = file.Substring(0, pos);
 
-                    j = com.LastIndexOf('.');
+                    pos = fileName.LastIndexOf('.');
                     int pageCount = 0;
-                    if (com.Substring(j+1).ToLower() == "pdf")
+                    if (fileName.Substring(pos + 1).ToLower() == "pdf")
                     {
                         try
                         {
@@ -364,7 +361,7 @@ namespace NorneRio.Views
 
                     String strSize = FileTools.FileSizeFormat(FileTools.GetFileSize(file));
 
-                    UserFileInfo info = new UserFileInfo(this.seq, com, path, strSize, pageCount, 1, pageCount);
+                    UserFileInfo info = new UserFileInfo(this.seq, fileName, path, strSize, pageCount, 1, pageCount);
                     listView.Items.Add(info);
                     this.fileList.Add(info);
                     this.seq++;
@@ -474,10 +471,10 @@ namespace NorneRio.Views
                     if (u.isVipAvailable != 1)
                     {
                         Window parentWindow = Window.GetWindow(this);
-                        VipComfirmBox dialog_1 = new VipComfirmBox("非VIP只能提取前三页!");
-                        dialog_1.Owner = parentWindow;
-                        dialog_1.WindowStartupLocation = WindowStartupLocation.CenterOwner;
-                        if (dialog_1.ShowDialog() ==  true)
+                        VipComfirmBox vipDialog = new VipComfirmBox("非VIP只能提取前三页!");
+                        vipDialog.Owner = parentWindow;
+                        vipDialog.WindowStartupLocation = WindowStartupLocation.CenterOwner;
+                        if (vipDialog.ShowDialog() ==  true)
                         {
                             if (u.isLogin())
                             {
@@ -510,8 +507,7 @@ namespace NorneRio.Views
                         userTask.taskID = fileInfo.seq;
                         for (int j = 0; j < taskList.Count; j++)
                         {
-                            UserTask tmp = taskList[j];
-                            if (tmp.taskID == userTask.taskID)
+                            if (taskList[j].taskID == userTask.taskID)
                             {
                                 found = true;
                                 break;
@@ -533,13 +529,13 @@ namespace NorneRio.Views
             int fileCounts = 0;
             foreach (var file in files)
             {
-                int j = file.LastIndexOf('\\');
-                String com = file.Substring(j + 1);
-                String path = file.Substring(0, j);
+                int pos = file.LastIndexOf('\\');
+                String fileName = file.Substring(pos + 1);
+                String path = file.Substring(0, pos);
 
-                j = com.LastIndexOf('.');
+                pos = fileName.LastIndexOf('.');
 
-                if (com.Substring(j + 1).ToLower() == "pdf")
+                if (fileName.Substring(pos + 1).ToLower() == "pdf")
                 {
                     fileCounts++;
                     int pageCount = 0;
@@ -553,7 +549,7 @@ namespace NorneRio.Views
                     }
                     String strSize = FileTools.FileSizeFormat(FileTools.GetFileSize(file));
 
-                    UserFileInfo info = new UserFileInfo(this.seq, com, path, strSize, pageCount, 1, pageCount);
+                    UserFileInfo info = new UserFileInfo(this.seq, fileName, path, strSize, pageCount, 1, pageCount);
                     listView.Items.Add(info);
                     this.fileList.Add(info);
                     this.seq++;
