@@ -62,7 +62,7 @@ namespace NorneRio.Views
                     fileStream.Write(bytes, 0, length);
                     downloadedLength += length;
                     length = httpStream.Read(bytes, 0, bytes.Length);
-                    percent = (int)((float)downloadedLength / (float)fileLength * 100.0f);
+                    percent = (int)((float)downloadedLength / fileLength * 100.0f);
                     this.Dispatcher.Invoke(new UpdateUIDownloadDelegate(this.DownloadAction), new Object[] { percent });
                 }
             }

@@ -14,7 +14,7 @@ namespace NorneRio.Views
     /// </summary>
     public partial class ForgotDialog : Window
     {
-        public const int VERIFY_INTERAL = 60;
+        public const int VERIFY_INTERVAL = 60;
         private Timer timer;
         private delegate void UpdateUIVerifyTimerDelegate();
         private int counter = 0;
@@ -36,10 +36,10 @@ namespace NorneRio.Views
 
         public void Verify_Timer(Object source, ElapsedEventArgs e)
         {
-            this.Dispatcher.Invoke(new UpdateUIVerifyTimerDelegate(UpdateUIVerifyTiimerAction));
+            this.Dispatcher.Invoke(new UpdateUIVerifyTimerDelegate(UpdateUIVerifyTimerAction));
         }
 
-        public void UpdateUIVerifyTiimerAction()
+        public void UpdateUIVerifyTimerAction()
         {
             --counter;
             if (counter == 0)
@@ -71,8 +71,8 @@ namespace NorneRio.Views
                     return;
                 }
 
-                Byte[] temp = new ASCIIEncoding().GetBytes(account);
-                foreach (Byte ch in temp)
+                Byte[] bytes = new ASCIIEncoding().GetBytes(account);
+                foreach (Byte ch in bytes)
                 {
                     if (ch < 48 || ch > 57)
                     {
@@ -83,9 +83,9 @@ namespace NorneRio.Views
             }
 
             this.VerifyCodeBtn.IsEnabled = false;
-            String info = String.Format("{0} 秒", VERIFY_INTERAL);
+            String info = String.Format("{0} 秒", VERIFY_INTERVAL);
             this.VerifyCodeBtn.Content = info;
-            this.counter = VERIFY_INTERAL;
+            this.counter = VERIFY_INTERVAL;
 
             timer = new Timer(1000);
             timer.Elapsed += new ElapsedEventHandler(Verify_Timer);
@@ -94,8 +94,8 @@ namespace NorneRio.Views
 
             HttpClient client = new HttpClient();
             String url = HttpClient.NOTIFY_FORGOT + "/" + account;
-            String error = null;
-            int status = client.Get(url, out error);
+            String result = null;
+            int status = client.Get(url, out result);
             switch (status)
             {
                 case 200:
@@ -129,8 +129,8 @@ namespace NorneRio.Views
                     return;
                 }
 
-                Byte[] temp = new ASCIIEncoding().GetBytes(account);
-                foreach (Byte ch in temp)
+                Byte[] bytes = new ASCIIEncoding().GetBytes(account);
+                foreach (Byte ch in bytes)
                 {
                     if (ch < 48 || ch > 57)
                     {
@@ -185,8 +185,8 @@ namespace NorneRio.Views
             source += "}";
 
             HttpClient client = new HttpClient();
-            String error = null;
-            int status = client.Post(HttpClient.FORGOT_URL, source, out error);
+            String result = null;
+            int status = client.Post(HttpClient.FORGOT_URL, source, out result);
             switch (status)
             {
                 case 200:
@@ -215,7 +215,7 @@ namespace NorneRio.Views
                     }
             }
 
-            Newtonsoft.Json.Linq.JObject joResponse = (Newtonsoft.Json.Linq.JObject)Newtonsoft.Json.JsonConvert.DeserializeObject(error);
+            Newtonsoft.Json.Linq.JObject joResponse = (Newtonsoft.Json.Linq.JObject)Newtonsoft.Json.JsonConvert.DeserializeObject(result);
             int ret = int.Parse(joResponse["ret"].ToString());
             if (ret == 0)
             {

@@ -18,7 +18,7 @@ namespace NorneRio.Views
     /// </summary>
     public partial class RegisterDialog : Window
     {
-        public const int VERIFY_INTERAL = 60;
+        public const int VERIFY_INTERVAL = 60;
         private System.Timers.Timer timer;
 
         private int counter;
@@ -41,12 +41,12 @@ namespace NorneRio.Views
 
         public void Verify_Timer(Object source, ElapsedEventArgs e)
         {
-            Dispatcher.Invoke(new UpdateUIVerifyTimerDelegate(UpdateUIVerifyTiimerAction));
+            Dispatcher.Invoke(new UpdateUIVerifyTimerDelegate(UpdateUIVerifyTimerAction));
         }
 
         private delegate void UpdateUIVerifyTimerDelegate();
 
-        public  void UpdateUIVerifyTiimerAction()
+        public  void UpdateUIVerifyTimerAction()
         {
             counter--;
             if (counter == 0)
@@ -57,7 +57,7 @@ namespace NorneRio.Views
             }
             else
             {
-                string text = string.Format("{0} 秒", counter); ;
+                string text = string.Format("{0} 秒", counter);
                 this.VerifyCodeBtn.Content = text;
             }
         }
@@ -77,12 +77,12 @@ namespace NorneRio.Views
                 this.ErrorInfo.Text = "非法的手机号!";
                 return;
             }
-            ASCIIEncoding asciiUtf8Encoding = new ASCIIEncoding();
-            byte[] bytes = asciiUtf8Encoding.GetBytes(account);
+            ASCIIEncoding asciiEncoding = new ASCIIEncoding();
+            byte[] bytes = asciiEncoding.GetBytes(account);
 
-            foreach (byte code in bytes)
+            foreach (byte ch in bytes)
             {
-                if (code < 48 || code > 57)
+                if (ch < 48 || ch > 57)
                 {
                     this.ErrorInfo.Text = "手机号只能为数字!";
                     return;
@@ -91,9 +91,9 @@ namespace NorneRio.Views
             }
 
             this.VerifyCodeBtn.IsEnabled = false;
-            string text = String.Format("{0} 秒", VERIFY_INTERAL);
+            string text = String.Format("{0} 秒", VERIFY_INTERVAL);
             this.VerifyCodeBtn.Content = text;
-            this.counter = VERIFY_INTERAL;
+            this.counter = VERIFY_INTERVAL;
             this.timer = new System.Timers.Timer(1000);
             this.timer.Elapsed += Verify_Timer;
             this.timer.AutoReset = true;
@@ -142,8 +142,8 @@ namespace NorneRio.Views
                 this.ErrorInfo.Text = "非法的手机号!";
                 return;
             }
-            ASCIIEncoding asciiUtf8Encoding = new ASCIIEncoding();
-            byte[] bytes = asciiUtf8Encoding.GetBytes(account);
+            ASCIIEncoding asciiEncoding = new ASCIIEncoding();
+            byte[] bytes = asciiEncoding.GetBytes(account);
 
             foreach (byte ch in bytes)
             {
@@ -206,8 +206,8 @@ namespace NorneRio.Views
             if (httpcode == 404)
             {
                 Window window = Window.GetWindow(this);
-                Window window1 = window.Owner;
-                UserMessageBox dialog = new UserMessageBox("网络异常!") { Owner = window1, WindowStartupLocation = System.Windows.WindowStartupLocation.CenterOwner };
+                Window owner = window.Owner;
+                UserMessageBox dialog = new UserMessageBox("网络异常!") { Owner = owner, WindowStartupLocation = System.Windows.WindowStartupLocation.CenterOwner };
                 dialog.ShowDialog();
                 return;
             }
@@ -222,9 +222,9 @@ namespace NorneRio.Views
                     default:
                         {
                             Window window = Window.GetWindow(this);
-                            Window window1 = window.Owner;
+                            Window owner = window.Owner;
                             window.Close();
-                            UserMessageBox dialog = new UserMessageBox("未知错误!") { Owner = window1, WindowStartupLocation = System.Windows.WindowStartupLocation.CenterOwner };
+                            UserMessageBox dialog = new UserMessageBox("未知错误!") { Owner = owner, WindowStartupLocation = System.Windows.WindowStartupLocation.CenterOwner };
                             dialog.ShowDialog();
                             return;
                         }
@@ -237,9 +237,9 @@ namespace NorneRio.Views
                 if (ret == 0)
                 {
                     Window window = Window.GetWindow(this);
-                    Window window1 = window.Owner;
+                    Window owner = window.Owner;
                     window.Close();
-                    UserMessageBox dialog = new UserMessageBox("注册成功!") { Owner = window1, WindowStartupLocation = System.Windows.WindowStartupLocation.CenterOwner };
+                    UserMessageBox dialog = new UserMessageBox("注册成功!") { Owner = owner, WindowStartupLocation = System.Windows.WindowStartupLocation.CenterOwner };
                     dialog.ShowDialog();
                     return;
                 }
@@ -247,8 +247,8 @@ namespace NorneRio.Views
                 if (ret == 400001)
                 {
                     Window window = Window.GetWindow(this);
-                    Window window1 = window.Owner;
-                    UserMessageBox dialog = new UserMessageBox("该用户已注册过!") { Owner = window1, WindowStartupLocation = System.Windows.WindowStartupLocation.CenterOwner };
+                    Window owner = window.Owner;
+                    UserMessageBox dialog = new UserMessageBox("该用户已注册过!") { Owner = owner, WindowStartupLocation = System.Windows.WindowStartupLocation.CenterOwner };
                     dialog.ShowDialog();
                     return;
                 }
@@ -256,8 +256,8 @@ namespace NorneRio.Views
                 if (ret == 600001)
                 {
                     Window window = Window.GetWindow(this);
-                    Window window1 = window.Owner;
-                    UserMessageBox dialog = new UserMessageBox("验证码错误!") { Owner = window1, WindowStartupLocation = System.Windows.WindowStartupLocation.CenterOwner };
+                    Window owner = window.Owner;
+                    UserMessageBox dialog = new UserMessageBox("验证码错误!") { Owner = owner, WindowStartupLocation = System.Windows.WindowStartupLocation.CenterOwner };
                     dialog.ShowDialog();
                     return;
                 }
@@ -265,8 +265,8 @@ namespace NorneRio.Views
                 if (ret == 600002 || ret == 600003)
                 {
                     Window window = Window.GetWindow(this);
-                    Window window1 = window.Owner;
-                    UserMessageBox dialog = new UserMessageBox("验证码无效!") { Owner = window1, WindowStartupLocation = System.Windows.WindowStartupLocation.CenterOwner };
+                    Window owner = window.Owner;
+                    UserMessageBox dialog = new UserMessageBox("验证码无效!") { Owner = owner, WindowStartupLocation = System.Windows.WindowStartupLocation.CenterOwner };
                     dialog.ShowDialog();
                     return;
                 }
