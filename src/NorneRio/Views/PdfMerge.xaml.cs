@@ -101,7 +101,7 @@ using System.Linq;
                   pdf.Save(outputPath + "\\" + outputFileName);
 
                   taskList.Clear();
-                  CallBackUIMergeFinshDelegate();
+                  CallBackUIMergeFinsh();
               }
           }
 
@@ -123,7 +123,7 @@ using System.Linq;
               this.Dispatcher.Invoke(new UpdateUIConvertFailedDelegate(UpdateUIConvertFailedAction), new object[] { taskID });
           }
 
-          public void CallBackUIMergeFinshDelegate()
+          public void CallBackUIMergeFinsh()
           {
               Console.WriteLine("Merge finsh!");
               this.Dispatcher.Invoke(new UpdateUIMergeFinshDelegate(UpdateUIMergeFinshAction));
