@@ -45,7 +45,7 @@ namespace NorneRio.Class
                     // Word类转换为PDF
                     Document wordDoc = new Document();
                     wordDoc.RemoveAllChildren();
-                    DocumentPageSplitter lc = new DocumentPageSplitter(new LayoutCollector(new Document(fullpath)));
+                    DocumentPageSplitter splitter = new DocumentPageSplitter(new LayoutCollector(new Document(fullpath)));
                     int start = fileInfo.startPage;
                     int end = fileInfo.endPage;
                     if (UserManager.GetInstance().isVipAvailable != 1)
@@ -57,7 +57,7 @@ namespace NorneRio.Class
 
                     for (int i = start; i <= end; i++)
                     {
-                        wordDoc.AppendDocument(lc.GetDocumentOfPage(i), ImportFormatMode.KeepSourceFormatting);
+                        wordDoc.AppendDocument(splitter.GetDocumentOfPage(i), ImportFormatMode.KeepSourceFormatting);
                     }
                     wordDoc.Save(outputDir + @"\" + to, Aspose.Words.SaveFormat.Pdf);
                 }
@@ -112,7 +112,7 @@ namespace NorneRio.Class
                     Aspose.Slides.License license = new Aspose.Slides.License();
                     license.SetLicense(stream);
 
-                    //3.1 复制源文件
+                    //复制源文件
                     Presentation pptPre = new Presentation(fullpath);
                     Presentation pptPresentation = new Presentation();
                     pptPresentation.Slides.RemoveAt(0);
