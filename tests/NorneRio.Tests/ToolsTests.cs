@@ -54,7 +54,10 @@ namespace NorneRio.Tests
 
         [Theory]
         [InlineData("10", true)]
-        [InlineData("", true)]
+        [InlineData("", false)]
+        [InlineData("+", false)]
+        [InlineData(".", false)]
+        [InlineData("1.5", false)]
         [InlineData("1a", false)]
         [InlineData("3-5", false)]
         public void PageNumberCheckAcceptsDigitsOnly(string value, bool expected)

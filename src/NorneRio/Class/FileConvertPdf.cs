@@ -34,6 +34,8 @@ namespace NorneRio.Class
             //回调通知界面准备开始转换文件
             parent.CallBackUIConvertStart(fileInfo.seq);
 
+            Workbook wkb = null, Workbook_New = null;
+            Presentation pptPre = null, pptPresentation = null;
             try
             {
                 if ("doc" == format || "docx" == format)
@@ -69,11 +71,11 @@ namespace NorneRio.Class
 
                     //Excle转换为PDF
                     //加载你的excel工作簿，通常有.xls/.xlsx格式
-                    Workbook wkb = new Workbook(fullpath);
+                    wkb = new Workbook(fullpath);
                     //保存为pdf
                     WorksheetCollection sheets = wkb.Worksheets;
 
-                    Workbook Workbook_New = new Workbook();
+                    Workbook_New = new Workbook();
                     Workbook_New.Worksheets.RemoveAt(0);
 
                     int start = fileInfo.startPage;
@@ -102,8 +104,6 @@ namespace NorneRio.Class
                     }
 
                     Workbook_New.Save(outputDir + @"\" + to, Aspose.Cells.SaveFormat.Pdf);
-                    wkb.Dispose();
-                    Workbook_New.Dispose();
                     stream?.Dispose();
                 }
                 else if ("ppt" == format || "pptx" == format)
@@ -113,8 +113,8 @@ namespace NorneRio.Class
                     license.SetLicense(stream);
 
                     //复制源文件
-                    Presentation pptPre = new Presentation(fullpath);
-                    Presentation pptPresentation = new Presentation();
+                    pptPre = new Presentation(fullpath);
+                    pptPresentation = new Presentation();
                     pptPresentation.Slides.RemoveAt(0);
 
                     int start = fileInfo.startPage;
@@ -131,8 +131,6 @@ namespace NorneRio.Class
                         pptPresentation.Slides.AddClone(pptPre.Slides[i - 1]);
                     }
                     pptPresentation.Save(outputDir + @"\" + to, Aspose.Slides.Export.SaveFormat.Pdf);
-                    pptPre.Dispose();
-                    pptPresentation.Dispose();
                     stream?.Dispose();
                 }
             }
@@ -144,6 +142,13 @@ namespace NorneRio.Class
                 parent.CallBackUIConvertFailed(fileInfo.seq);
 
                 return;
+            }
+            finally
+            {
+                wkb?.Dispose();
+                Workbook_New?.Dispose();
+                pptPre?.Dispose();
+                pptPresentation?.Dispose();
             }
             
             Console.WriteLine("convert finish .");

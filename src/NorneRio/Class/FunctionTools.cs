@@ -6,15 +6,17 @@ namespace NorneRio.Class
 {
     public class FunctionTools
     {
+        private static readonly Random rand = new Random();
+
         public static bool IsNumeric(string value)
         {
-            return Regex.IsMatch(value, @"^[+-]?\d*[.]?\d*$");
+            return Regex.IsMatch(value, @"^[+-]?\d+$");
         }
 
         public static string random()
         {
             String tm = System.DateTime.Now.ToString("yyyyMMddHHmmss");
-            int r = new Random().Next(100000, 999999);
+            int r = rand.Next(100000, 999999);
             String str = r.ToString();
 
             return tm + str;

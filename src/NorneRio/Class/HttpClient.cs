@@ -83,7 +83,8 @@ namespace NorneRio.Class
 
             try
             {
-                request.GetRequestStream().Write(bs, 0, bs.Length);
+                using (Stream requestStream = request.GetRequestStream())
+                    requestStream.Write(bs, 0, bs.Length);
 
                 HttpWebResponse response = (HttpWebResponse)request.GetResponse();
                 Stream myResponseStream = response.GetResponseStream();

@@ -23,6 +23,7 @@ namespace NorneRio.Class
             //回调通知界面准备开始转换图片
             parent.CallBackUIConvertStart(fileInfo.seq);
 
+            Document pdf = null;
             try
             {
                 Stream stream = System.Reflection.Assembly.GetEntryAssembly().GetManifestResourceStream("NorneRio.License.key.lic");
@@ -30,12 +31,11 @@ namespace NorneRio.Class
                 license.SetLicense(stream);
 
                 //一张图片转换为一页PDF（非VIP只转前2张由界面限制）
-                Document pdf = new Document();
+                pdf = new Document();
                 Aspose.Pdf.Image image = new Aspose.Pdf.Image();
                 image.File = fullpath;
                 pdf.Pages.Add().Paragraphs.Add(image);
                 pdf.Save(outputDir + @"\" + filename + ".pdf");
-                pdf.Dispose();
             }
             catch (Exception ex)
             {
@@ -45,6 +45,10 @@ namespace NorneRio.Class
                 parent.CallBackUIConvertFailed(fileInfo.seq);
 
                 return;
+            }
+            finally
+            {
+                pdf?.Dispose();
             }
 
             Console.WriteLine("convert finish .");

@@ -25,6 +25,7 @@ namespace NorneRio.Class
             //回调通知界面准备开始压缩文件
             parent.CallBackUIConvertStart(fileInfo.seq);
 
+            Document pdf = null, compressDoc = null;
             try
             {
                 Stream stream = System.Reflection.Assembly.GetEntryAssembly().GetManifestResourceStream("NorneRio.License.key.lic");
@@ -32,8 +33,8 @@ namespace NorneRio.Class
                 license.SetLicense(stream);
 
                 //所选页码范围内的页面, 图片按质量quality重新压缩为JPEG
-                Document pdf = new Document(fullpath);
-                Document compressDoc = new Document();
+                pdf = new Document(fullpath);
+                compressDoc = new Document();
                 for (int i = fileInfo.startPage; i <= fileInfo.endPage; i++)
                 {
                     compressDoc.Pages.Add(pdf.Pages[i]);
@@ -43,8 +44,6 @@ namespace NorneRio.Class
                 options.ImageCompressionOptions.ImageQuality = quality;
                 compressDoc.OptimizeResources(options);
                 compressDoc.Save(outputDir + @"\" + filename + "-压缩.pdf");
-                compressDoc.Dispose();
-                pdf.Dispose();
             }
             catch (Exception ex)
             {
@@ -54,6 +53,11 @@ namespace NorneRio.Class
                 parent.CallBackUIConvertFailed(fileInfo.seq);
 
                 return;
+            }
+            finally
+            {
+                compressDoc?.Dispose();
+                pdf?.Dispose();
             }
 
             Console.WriteLine("compress finish .");

@@ -27,13 +27,14 @@ namespace NorneRio.Class
             //回调通知界面准备开始转换文件
             parent.CallBackUIConvertStart(fileInfo.seq);
 
+            Document pdf = null, rangeDoc = null;
             try
             {
                 Stream stream = System.Reflection.Assembly.GetEntryAssembly().GetManifestResourceStream("NorneRio.License.key.lic");
                 Aspose.Pdf.License license = new Aspose.Pdf.License();
                 license.SetLicense(stream);
 
-                Document pdf = new Document(fullpath);
+                pdf = new Document(fullpath);
                 int start = fileInfo.startPage;
                 int end = fileInfo.endPage;
                 if (UserManager.GetInstance().isVipAvailable != 1)
@@ -44,7 +45,7 @@ namespace NorneRio.Class
                 }
 
                 //所选页码范围复制为新文档再转换
-                Document rangeDoc = new Document();
+                rangeDoc = new Document();
                 for (int i = start; i <= end; i++)
                 {
                     rangeDoc.Pages.Add(pdf.Pages[i]);
@@ -84,8 +85,6 @@ namespace NorneRio.Class
                 {
                     throw new NotSupportedException("不支持的格式: " + docFormat);
                 }
-                rangeDoc.Dispose();
-                pdf.Dispose();
             }
             catch (Exception ex)
             {
@@ -95,6 +94,11 @@ namespace NorneRio.Class
                 parent.CallBackUIConvertFailed(fileInfo.seq);
 
                 return;
+            }
+            finally
+            {
+                rangeDoc?.Dispose();
+                pdf?.Dispose();
             }
 
             Console.WriteLine("convert finish .");

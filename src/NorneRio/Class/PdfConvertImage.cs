@@ -25,6 +25,7 @@ namespace NorneRio.Class
             //回调通知界面准备开始转换文件
             parent.CallBackUIConvertStart(fileInfo.seq);
 
+            Document pdf = null;
             try
             {
                 Stream stream = System.Reflection.Assembly.GetEntryAssembly().GetManifestResourceStream("NorneRio.License.key.lic");
@@ -41,7 +42,7 @@ namespace NorneRio.Class
                 }
 
                 //每页转换为一张图片: 文件名-页码.格式
-                Document pdf = new Document(fullpath);
+                pdf = new Document(fullpath);
                 Resolution resolution = new Resolution(150);
                 PageDevice device = null;
                 if ("png" == docFormat)
@@ -65,7 +66,6 @@ namespace NorneRio.Class
                             device.Process(pdf.Pages[i], imageStream);
                     }
                 }
-                pdf.Dispose();
             }
             catch (Exception ex)
             {
@@ -75,6 +75,10 @@ namespace NorneRio.Class
                 parent.CallBackUIConvertFailed(fileInfo.seq);
 
                 return;
+            }
+            finally
+            {
+                pdf?.Dispose();
             }
 
             Console.WriteLine("convert finish .");

@@ -24,6 +24,7 @@ namespace NorneRio.Class
             //回调通知界面准备开始解密文件
             parent.CallBackUIConvertStart(fileInfo.seq);
 
+            Document pdf = null;
             try
             {
                 Stream stream = System.Reflection.Assembly.GetEntryAssembly().GetManifestResourceStream("NorneRio.License.key.lic");
@@ -31,10 +32,9 @@ namespace NorneRio.Class
                 license.SetLicense(stream);
 
                 //密码错误时打开文档抛出InvalidPasswordException
-                Document pdf = new Document(fullpath, password);
+                pdf = new Document(fullpath, password);
                 pdf.Decrypt();
                 pdf.Save(outputDir + @"\" + filename + "-解密.pdf");
-                pdf.Dispose();
             }
             catch (Exception ex)
             {
@@ -44,6 +44,10 @@ namespace NorneRio.Class
                 parent.CallBackUIConvertFailed(fileInfo.seq);
 
                 return;
+            }
+            finally
+            {
+                pdf?.Dispose();
             }
 
             Console.WriteLine("decrypt finish .");

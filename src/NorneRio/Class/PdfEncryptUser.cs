@@ -24,6 +24,7 @@ namespace NorneRio.Class
             //回调通知界面准备开始加密文件
             parent.CallBackUIConvertStart(fileInfo.seq);
 
+            Document pdf = null;
             try
             {
                 Stream stream = System.Reflection.Assembly.GetEntryAssembly().GetManifestResourceStream("NorneRio.License.key.lic");
@@ -31,10 +32,9 @@ namespace NorneRio.Class
                 license.SetLicense(stream);
 
                 //用户密码和所有者密码相同（非VIP由界面设为0000）
-                Document pdf = new Document(fullpath);
+                pdf = new Document(fullpath);
                 pdf.Encrypt(password, password, Permissions.PrintDocument | Permissions.ExtractContent, CryptoAlgorithm.AESx128);
                 pdf.Save(outputDir + @"\" + filename + "-加密.pdf");
-                pdf.Dispose();
             }
             catch (Exception ex)
             {
@@ -44,6 +44,10 @@ namespace NorneRio.Class
                 parent.CallBackUIConvertFailed(fileInfo.seq);
 
                 return;
+            }
+            finally
+            {
+                pdf?.Dispose();
             }
 
             Console.WriteLine("encrypt finish .");

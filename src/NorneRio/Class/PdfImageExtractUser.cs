@@ -25,6 +25,7 @@ namespace NorneRio.Class
             //回调通知界面准备开始提取图片
             parent.CallBackUIConvertStart(fileInfo.seq);
 
+            Document pdf = null;
             try
             {
                 Stream stream = System.Reflection.Assembly.GetEntryAssembly().GetManifestResourceStream("NorneRio.License.key.lic");
@@ -47,7 +48,7 @@ namespace NorneRio.Class
                     format = ImageFormat.Bmp;
 
                 //每页的每张图片保存为: 文件名-页码-序号.格式
-                Document pdf = new Document(fullpath);
+                pdf = new Document(fullpath);
                 for (int i = start; i <= end; i++)
                 {
                     XImageCollection images = pdf.Pages[i].Resources.Images;
@@ -59,7 +60,6 @@ namespace NorneRio.Class
                         }
                     }
                 }
-                pdf.Dispose();
             }
             catch (Exception ex)
             {
@@ -69,6 +69,10 @@ namespace NorneRio.Class
                 parent.CallBackUIConvertFailed(fileInfo.seq);
 
                 return;
+            }
+            finally
+            {
+                pdf?.Dispose();
             }
 
             Console.WriteLine("extract finish .");

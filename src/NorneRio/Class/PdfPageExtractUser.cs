@@ -23,6 +23,7 @@ namespace NorneRio.Class
             //回调通知界面准备开始提取页面
             parent.CallBackUIConvertStart(fileInfo.seq);
 
+            Document pdf = null, extractDoc = null;
             try
             {
                 Stream stream = System.Reflection.Assembly.GetEntryAssembly().GetManifestResourceStream("NorneRio.License.key.lic");
@@ -39,15 +40,13 @@ namespace NorneRio.Class
                         end = fileInfo.endPage;
                 }
 
-                Document pdf = new Document(fullpath);
-                Document extractDoc = new Document();
+                pdf = new Document(fullpath);
+                extractDoc = new Document();
                 for (int i = start; i <= end; i++)
                 {
                     extractDoc.Pages.Add(pdf.Pages[i]);
                 }
                 extractDoc.Save(outputDir + @"\" + filename + "-提取.pdf");
-                extractDoc.Dispose();
-                pdf.Dispose();
             }
             catch (Exception ex)
             {
@@ -57,6 +56,11 @@ namespace NorneRio.Class
                 parent.CallBackUIConvertFailed(fileInfo.seq);
 
                 return;
+            }
+            finally
+            {
+                extractDoc?.Dispose();
+                pdf?.Dispose();
             }
 
             Console.WriteLine("extract finish .");

@@ -24,6 +24,7 @@ namespace NorneRio.Class
             //回调通知界面准备开始拆分文件
             parent.CallBackUIConvertStart(fileInfo.seq);
 
+            Document pdf = null;
             try
             {
                 Stream stream = System.Reflection.Assembly.GetEntryAssembly().GetManifestResourceStream("NorneRio.License.key.lic");
@@ -31,20 +32,20 @@ namespace NorneRio.Class
                 license.SetLicense(stream);
 
                 //所选页码范围内每splitNumber页拆分为一个文件
-                Document pdf = new Document(fullpath);
+                pdf = new Document(fullpath);
                 int part = 1;
                 for (int start = fileInfo.startPage; start <= fileInfo.endPage; start += splitNumber)
                 {
-                    Document partDoc = new Document();
-                    for (int i = start; i < start + splitNumber && i <= fileInfo.endPage; i++)
+                    using (Document partDoc = new Document())
                     {
-                        partDoc.Pages.Add(pdf.Pages[i]);
+                        for (int i = start; i < start + splitNumber && i <= fileInfo.endPage; i++)
+                        {
+                            partDoc.Pages.Add(pdf.Pages[i]);
+                        }
+                        partDoc.Save(outputDir + @"\" + filename + "-拆分" + part + ".pdf");
                     }
-                    partDoc.Save(outputDir + @"\" + filename + "-拆分" + part + ".pdf");
-                    partDoc.Dispose();
                     part++;
                 }
-                pdf.Dispose();
             }
             catch (Exception ex)
             {
@@ -54,6 +55,10 @@ namespace NorneRio.Class
                 parent.CallBackUIConvertFailed(fileInfo.seq);
 
                 return;
+            }
+            finally
+            {
+                pdf?.Dispose();
             }
 
             Console.WriteLine("split finish .");

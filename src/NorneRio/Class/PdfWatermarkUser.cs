@@ -23,6 +23,7 @@ namespace NorneRio.Class
             //回调通知界面准备开始添加水印
             parent.CallBackUIConvertStart(fileInfo.seq);
 
+            Document pdf = null;
             try
             {
                 Stream stream = System.Reflection.Assembly.GetEntryAssembly().GetManifestResourceStream("NorneRio.License.key.lic");
@@ -55,13 +56,12 @@ namespace NorneRio.Class
                 }
 
                 //所选页码范围内每一页加上水印
-                Document pdf = new Document(fullpath);
+                pdf = new Document(fullpath);
                 for (int i = fileInfo.startPage; i <= fileInfo.endPage; i++)
                 {
                     pdf.Pages[i].AddStamp(stamp);
                 }
                 pdf.Save(outputDir + @"\" + filename + "-水印.pdf");
-                pdf.Dispose();
             }
             catch (Exception ex)
             {
@@ -71,6 +71,10 @@ namespace NorneRio.Class
                 parent.CallBackUIConvertFailed(fileInfo.seq);
 
                 return;
+            }
+            finally
+            {
+                pdf?.Dispose();
             }
 
             Console.WriteLine("watermark finish .");
