@@ -20,6 +20,7 @@ namespace NorneRio.Views
         private string fullpath;
         private delegate void UpdateUIDownloadDelegate(int percent);
         private delegate void UpdateUIDownloadFinshDelegate();
+        private delegate void UpdateUIDownloadFailedDelegate();
 
         private void downloadThread()
         {
@@ -35,6 +36,7 @@ namespace NorneRio.Views
             catch (Exception e)
             {
                 System.Console.WriteLine("download http err: " + e.Message);
+                this.Dispatcher.Invoke(new UpdateUIDownloadFailedDelegate(this.DownloadFailedAction));
                 return;
             }
 
@@ -56,19 +58,21 @@ namespace NorneRio.Views
                     if (this.isExit == true)
                     {
                         System.Console.WriteLine("000000000");
-                        return;
+                        break;
                     }
 
                     fileStream.Write(bytes, 0, length);
                     downloadedLength += length;
                     length = httpStream.Read(bytes, 0, bytes.Length);
-                    percent = (int)((float)downloadedLength / fileLength * 100.0f);
+                    //未给出长度时, 读完即为100%
+                    percent = fileLength > 0 ? (int)((float)downloadedLength / fileLength * 100.0f) : (length > 0 ? 0 : 100);
                     this.Dispatcher.Invoke(new UpdateUIDownloadDelegate(this.DownloadAction), new Object[] { percent });
                 }
             }
             catch (Exception e)
             {
                 System.Console.WriteLine("download http err: " + e.Message);
+                this.Dispatcher.Invoke(new UpdateUIDownloadFailedDelegate(this.DownloadFailedAction));
             }
 
             httpStream.Close();
@@ -91,6 +95,11 @@ namespace NorneRio.Views
             this.Close();
             System.Diagnostics.Process.Start(this.fullpath);
             Application.Current.Shutdown();
+        }
+
+        private void DownloadFailedAction()
+        {
+            this.percentInfo.Text = "下载失败";
         }
 
         private void Btn_Cancel_Download_Click(object sender, RoutedEventArgs e)

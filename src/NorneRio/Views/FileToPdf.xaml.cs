@@ -34,6 +34,7 @@ namespace NorneRio.Views
         private List<UserTask> busyList = new List<UserTask>();
 
         private int seq;
+        private bool isExit;
         public string docFormat;
 
         public FileToPdf(MainWindow mainWindow, Object obj)
@@ -66,7 +67,7 @@ namespace NorneRio.Views
         // 管理转换任务的线程
         public void TaskThreadFunc()
         {
-            while (true)
+            while (!isExit)
             {
                 Monitor.Enter(this.taskList);
                 if (this.taskList.Count == 0 || this.busyList.Count >= 3)
@@ -315,6 +316,7 @@ namespace NorneRio.Views
         {
             if (this.taskList.Count == 0 && this.busyList.Count == 0)
             {
+                this.isExit = true;
                 this.mainTab.Children.Clear();
                 this.mainTab.Children.Add(new PdfHome(mainWindow, mainTab));
             }
@@ -439,8 +441,8 @@ namespace NorneRio.Views
 
                         try
                         {
-                            Aspose.Cells.Workbook workBook = new Aspose.Cells.Workbook(file);
-                            totalPages = workBook.Worksheets.Count;
+                            using (Aspose.Cells.Workbook workBook = new Aspose.Cells.Workbook(file))
+                                totalPages = workBook.Worksheets.Count;
                         }
                         catch (Exception)
                         {
@@ -469,8 +471,8 @@ namespace NorneRio.Views
 
                         try
                         {
-                            Aspose.Slides.Presentation presentation = new Aspose.Slides.Presentation(file);
-                            totalPages = presentation.Slides.Count;
+                            using (Aspose.Slides.Presentation presentation = new Aspose.Slides.Presentation(file))
+                                totalPages = presentation.Slides.Count;
                         }
                         catch (Exception)
                         {
@@ -681,8 +683,8 @@ namespace NorneRio.Views
 
                     try
                     {
-                        Aspose.Cells.Workbook workBook = new Aspose.Cells.Workbook(file);
-                        totalPages = workBook.Worksheets.Count;
+                        using (Aspose.Cells.Workbook workBook = new Aspose.Cells.Workbook(file))
+                            totalPages = workBook.Worksheets.Count;
                     }
                     catch (Exception)
                     {
@@ -711,8 +713,8 @@ namespace NorneRio.Views
 
                     try
                     {
-                        Aspose.Slides.Presentation presentation = new Aspose.Slides.Presentation(file);
-                        totalPages = presentation.Slides.Count;
+                        using (Aspose.Slides.Presentation presentation = new Aspose.Slides.Presentation(file))
+                            totalPages = presentation.Slides.Count;
                     }
                     catch (Exception)
                     {

@@ -27,6 +27,9 @@ namespace NorneRio.Views
         // task sequence
         private int seq;
 
+        // the view was left: the task thread ends
+        private bool isExit;
+
         // mark if merge pdf docs
         public bool isMerge;
 
@@ -76,6 +79,11 @@ namespace NorneRio.Views
                 Monitor.Enter(taskList);
                 while (taskList.Count == 0 || busyList.Count >= 3)
                 {
+                    if (isExit)
+                    {
+                        Monitor.Exit(taskList);
+                        return;
+                    }
                     Monitor.Wait(taskList, 1000);
                 }
 
@@ -112,7 +120,7 @@ namespace NorneRio.Views
 
                     //创建一个空的PDF文档
                     Document destDoc = new Document();
-                    string currentTime = DateTime.Now.ToString("hhmmss");
+                    string currentTime = DateTime.Now.ToString("yyyyMMddHHmmss");
                     string mergePDFName = "图片合并PDF-" + currentTime + ".pdf";
 
                     for (int i = 0; i < taskList.Count; ++i)
@@ -154,6 +162,7 @@ namespace NorneRio.Views
             //切换页面
             if (taskList.Count == 0 && busyList.Count == 0)
             {
+                isExit = true;
                 mainTab.Children.Clear();
                 mainTab.Children.Add(new PdfHome(mainWindow, mainTab));
             }

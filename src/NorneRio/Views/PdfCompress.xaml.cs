@@ -24,6 +24,7 @@ namespace NorneRio.Views
         MainWindow mainWindow;
         System.Windows.Controls.Grid mainTab;                               //PDFHOME界面
         int seq;
+        bool isExit;
         public int quality;
 
         private delegate void UpdateUIConvertFailedDelegate(int taskID);
@@ -33,7 +34,7 @@ namespace NorneRio.Views
         // 任务线程
         public void TaskThreadFunc()
         {
-            while(true)
+            while(!isExit)
             {
                 Monitor.Enter(taskList);
                 // 判断是否有任务
@@ -302,6 +303,7 @@ namespace NorneRio.Views
                 if (busyList.Count == 0)
                 {
                     // 返回到PDF主页
+                    isExit = true;
                     mainTab.Children.Clear();
                     mainTab.Children.Add(new PdfHome(mainWindow, mainTab));
                     return;
@@ -367,8 +369,8 @@ namespace NorneRio.Views
                     int pageNum = 0;
                     try
                     {
-                        Aspose.Pdf.Document pdf = new Aspose.Pdf.Document(item);
-                        pageNum = pdf.Pages.Count();
+                        using (Aspose.Pdf.Document pdf = new Aspose.Pdf.Document(item))
+                            pageNum = pdf.Pages.Count();
                     }
                     catch (Exception)
                     {
@@ -613,6 +615,10 @@ namespace NorneRio.Views
         private void Button_Drop(object sender, DragEventArgs e)
         {
             string[] files = (string[])e.Data.GetData(System.Windows.DataFormats.FileDrop);
+            if (files == null)
+            {
+                return;
+            }
             int fileNum = 0;
             foreach (string item in files)
             {
@@ -628,8 +634,8 @@ namespace NorneRio.Views
                     int pageNum = 0;
                     try
                     {
-                        Aspose.Pdf.Document pdf = new Aspose.Pdf.Document(item);
-                        pageNum = pdf.Pages.Count();
+                        using (Aspose.Pdf.Document pdf = new Aspose.Pdf.Document(item))
+                            pageNum = pdf.Pages.Count();
                     }
                     catch (Exception)
                     {

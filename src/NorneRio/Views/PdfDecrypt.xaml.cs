@@ -25,6 +25,8 @@ namespace NorneRio.Views
 
         int seq;
 
+        bool isExit;
+
         string password;
 
         private List<UserFileInfo> fileList = new List<UserFileInfo>();
@@ -62,7 +64,15 @@ namespace NorneRio.Views
             while (true)
             {
                 Monitor.Enter(taskList);
-                while (taskList.Count == 0 || busyList.Count >= 3) { Monitor.Wait(taskList, 1000); }
+                while (taskList.Count == 0 || busyList.Count >= 3)
+                {
+                    if (isExit)
+                    {
+                        Monitor.Exit(taskList);
+                        return;
+                    }
+                    Monitor.Wait(taskList, 1000);
+                }
                 UserTask userTask = taskList.First();
                 busyList.Add(userTask);
                 for (int i = 0; i < taskList.Count; i++)
@@ -273,6 +283,7 @@ namespace NorneRio.Views
         {
             if (taskList.Count == 0 && busyList.Count == 0)
             {
+                isExit = true;
                 mainTab.Children.Clear();
                 mainTab.Children.Add(new PdfHome(mainWindow, mainTab));
             }
@@ -313,7 +324,8 @@ namespace NorneRio.Views
                     {
                         try
                         {
-                            count = new Aspose.Pdf.Document(path).Pages.Count;
+                            using (Aspose.Pdf.Document doc = new Aspose.Pdf.Document(path))
+                                count = doc.Pages.Count;
                         }
                         catch (Exception)
                         {
@@ -501,6 +513,10 @@ namespace NorneRio.Views
         private void Button_Drop(object sender, DragEventArgs e)
         {
             String[] allFiles = (String[])e.Data.GetData(DataFormats.FileDrop);
+            if (allFiles == null)
+            {
+                return;
+            }
             int supCount = 0; //支持的文件类型计数
             foreach (String path in allFiles)
             {
@@ -515,7 +531,8 @@ namespace NorneRio.Views
                     int count = 0;
                     try
                     {
-                        count = new Aspose.Pdf.Document(path).Pages.Count();
+                        using (Aspose.Pdf.Document doc = new Aspose.Pdf.Document(path))
+                            count = doc.Pages.Count();
                     }
                     catch (Exception)
                     {

@@ -16,6 +16,7 @@ namespace NorneRio.Views {
         private MainWindow mainWindow;
         private Grid mainTab;
         private int seq = 0;
+        private bool isExit;
         private string password;
 
         // 待加密的PDF文件列表
@@ -56,7 +57,7 @@ namespace NorneRio.Views {
 
         // 任务处理线程
         public void TaskThreadFunc() {
-            while (true) {
+            while (!isExit) {
                 Monitor.Enter(taskList);
                 if (taskList.Count == 0 || busyList.Count >= 3) {
                     Monitor.Exit(taskList);
@@ -255,6 +256,7 @@ namespace NorneRio.Views {
         private void Btn_Back_Click(object sender, RoutedEventArgs e) {
             if (taskList.Count == 0 && busyList.Count == 0) {
                 // 返回首页
+                isExit = true;
                 mainTab.Children.Clear();
                 mainTab.Children.Add(new PdfHome(mainWindow, mainTab));
             } else {
@@ -293,8 +295,8 @@ namespace NorneRio.Views {
                     index = fileName.LastIndexOf('.');
                     if (fileName.Substring(index + 1).ToLower() == "pdf") {
                         try {
-                            Aspose.Pdf.Document doc = new Aspose.Pdf.Document(item);
-                            totalPages = doc.Pages.Count;
+                            using (Aspose.Pdf.Document doc = new Aspose.Pdf.Document(item))
+                                totalPages = doc.Pages.Count;
                         } catch (Exception) {
                         }
                     }
@@ -501,8 +503,8 @@ namespace NorneRio.Views {
                 if (fileName.Substring(index + 1).ToLower() == "pdf") {
                     count++;
                     try {
-                        Aspose.Pdf.Document doc = new Aspose.Pdf.Document(item);
-                        totalPages = doc.Pages.Count();
+                        using (Aspose.Pdf.Document doc = new Aspose.Pdf.Document(item))
+                            totalPages = doc.Pages.Count();
                     } catch (Exception) {
                     }
 

@@ -29,6 +29,7 @@ namespace NorneRio.Views
         private MainWindow mainWindow;
         private Grid mainTab;
         private int seq;
+        private bool isExit;
         private string docFormat;
 
         public void TaskThreadFunc()
@@ -38,6 +39,11 @@ namespace NorneRio.Views
                 Monitor.Enter(taskList);
                 while (taskList.Count == 0 || busyList.Count >= 3)
                 {
+                    if (isExit)
+                    {
+                        Monitor.Exit(taskList);
+                        return;
+                    }
                     Monitor.Wait(taskList, 1000);
                 }
                 UserTask userTask = taskList.First();
@@ -288,6 +294,7 @@ namespace NorneRio.Views
         {
             if (taskList.Count == 0 && busyList.Count == 0)
             {
+                isExit = true;
                 mainTab.Children.Clear();
                 mainTab.Children.Add(new PdfHome(this.mainWindow, this.mainTab));
             }
@@ -359,7 +366,8 @@ namespace NorneRio.Views
                     {
                         try
                         {
-                            pageCount = new Document(filepath).Pages.Count;
+                            using (Document doc = new Document(filepath))
+                                pageCount = doc.Pages.Count;
                         }
                         catch (Exception)
                         {
@@ -549,6 +557,10 @@ namespace NorneRio.Views
         {
             int cnt = 0;
             var filepaths = (string[])e.Data.GetData(DataFormats.FileDrop);
+            if (filepaths == null)
+            {
+                return;
+            }
             foreach (string filepath in filepaths)
             {
                 int pos = filepath.LastIndexOf('\\');
@@ -562,7 +574,8 @@ namespace NorneRio.Views
                     int pageCount = 0;
                     try
                     {
-                        pageCount = new Document(filepath).Pages.Count();
+                        using (Document doc = new Document(filepath))
+                            pageCount = doc.Pages.Count();
                     }
                     catch (Exception)
                     {
