@@ -22,6 +22,7 @@ using System.Linq;
           private List<DataModel.UserFileInfo> fileList = new List<DataModel.UserFileInfo>();
           private List<Class.UserTask> taskList = new List<Class.UserTask>();
           private int seq;
+          private bool isExit;
 
           public PdfMerge(MainWindow mainWindow, object obj)
           {
@@ -59,7 +60,7 @@ using System.Linq;
 
           public void TaskThreadFunc()
           {
-              while (true)
+              while (!isExit)
               {
                   Monitor.Enter(taskList);
                   if (taskList.Count == 0)
@@ -78,7 +79,9 @@ using System.Linq;
                   //执行合并任务
                   var outputPath = Class.ConfigTools.GetInstance().GetValue("Config.outputDir");
                   Aspose.Pdf.Document pdf = new Aspose.Pdf.Document();
-                  string dateStr = DateTime.Now.ToString("hhmmss");
+                  //合并的页面保存前仍需要源文档
+                  List<Aspose.Pdf.Document> inputs = new List<Aspose.Pdf.Document>();
+                  string dateStr = DateTime.Now.ToString("yyyyMMddHHmmss");
                   string outputFileName = "PDF合并-" + dateStr + ".pdf";
                   for (int i = 0; i < taskList.Count; i++)
                   {
@@ -89,6 +92,7 @@ using System.Linq;
                       try
                       {
                           Aspose.Pdf.Document indoc = new Aspose.Pdf.Document(fileInfo.filePath + "\\" + fileInfo.fileName);
+                          inputs.Add(indoc);
                           pdf.Pages.Add(indoc.Pages);
 
                           CallBackUIConvertFinsh(fileInfo.seq);
@@ -98,7 +102,17 @@ using System.Linq;
                           CallBackUIConvertFailed(fileInfo.seq);
                       }
                   }
-                  pdf.Save(outputPath + "\\" + outputFileName);
+                  try
+                  {
+                      pdf.Save(outputPath + "\\" + outputFileName);
+                  }
+                  catch (Exception)
+                  {
+                      for (int i = 0; i < taskList.Count; i++)
+                          CallBackUIConvertFailed(taskList[i].taskID);
+                  }
+                  pdf.Dispose();
+                  inputs.ForEach(doc => doc.Dispose());
 
                   taskList.Clear();
                   CallBackUIMergeFinsh();
@@ -273,6 +287,7 @@ using System.Linq;
           {
               if (taskList.Count == 0)
               {
+                  isExit = true;
                   mainTab.Children.Clear();
                   mainTab.Children.Add(new PdfHome(mainWindow, mainTab));
               }
@@ -304,8 +319,8 @@ using System.Linq;
                       int pagenum = 0;
                       try
                       {
-                          Aspose.Pdf.Document doc = new Aspose.Pdf.Document(path);
-                          pagenum = doc.Pages.Count();
+                          using (Aspose.Pdf.Document doc = new Aspose.Pdf.Document(path))
+                              pagenum = doc.Pages.Count();
                       }
                       catch (Exception)
                       {
@@ -551,6 +566,10 @@ using System.Linq;
           private void Button_Drop(object sender, DragEventArgs e)
           {
               string[] paths = (string[])e.Data.GetData(System.Windows.DataFormats.FileDrop);
+              if (paths == null)
+              {
+                  return;
+              }
               int pdfFileNum = 0;
 
               for (int i = 0; i < paths.Length; i++)
@@ -570,8 +589,8 @@ using System.Linq;
                       int pagenum = 0;
                       try
                       {
-                          Aspose.Pdf.Document doc = new Aspose.Pdf.Document(path);
-                          pagenum = doc.Pages.Count();
+                          using (Aspose.Pdf.Document doc = new Aspose.Pdf.Document(path))
+                              pagenum = doc.Pages.Count();
                       }
                       catch (Exception)
                       {

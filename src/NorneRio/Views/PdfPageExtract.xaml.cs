@@ -23,6 +23,7 @@ namespace NorneRio.Views
         private MainWindow mainWindow;
         private System.Windows.Controls.Grid mainTab;
         private int seq;
+        private bool isExit;
 
         private List<UserFileInfo> fileList = new List<UserFileInfo>();
         private List<UserTask> taskList = new List<UserTask>();
@@ -55,7 +56,7 @@ namespace NorneRio.Views
 
         public void TaskThreadFunc()
         {
-            while (true)
+            while (!isExit)
             {
                 Monitor.Enter(taskList);
                 if (taskList.Count == 0)
@@ -283,6 +284,7 @@ namespace NorneRio.Views
         {
             if (taskList.Count == 0 && busyList.Count == 0)
             {
+                this.isExit = true;
                 this.mainTab.Children.Clear();
                 this.mainTab.Children.Add(new PdfHome(this.mainWindow, this.mainTab));
             }
@@ -351,8 +353,8 @@ namespace NorneRio.Views
                     {
                         try
                         {
-                            Aspose.Pdf.Document document = new Aspose.Pdf.Document(file);
-                            pageCount = document.Pages.Count;
+                            using (Aspose.Pdf.Document document = new Aspose.Pdf.Document(file))
+                                pageCount = document.Pages.Count;
                         }
                         catch (Exception)
                         {
@@ -526,6 +528,10 @@ namespace NorneRio.Views
         private void Button_Drop(object sender, System.Windows.DragEventArgs e)
         {
             String[] files = (String[])e.Data.GetData(DataFormats.FileDrop);
+            if (files == null)
+            {
+                return;
+            }
             int fileCounts = 0;
             foreach (var file in files)
             {
@@ -541,8 +547,8 @@ namespace NorneRio.Views
                     int pageCount = 0;
                     try
                     {
-                        Aspose.Pdf.Document document = new Aspose.Pdf.Document(file);
-                        pageCount = document.Pages.Count();
+                        using (Aspose.Pdf.Document document = new Aspose.Pdf.Document(file))
+                            pageCount = document.Pages.Count();
                     }
                     catch (Exception)
                     {

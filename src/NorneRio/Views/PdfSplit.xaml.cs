@@ -27,6 +27,7 @@ namespace NorneRio.Views
         List<UserTask> busyList = new List<UserTask>();  // 正在进行的任务
 
         int seq; // 当前页数
+        bool isExit; // 返回首页后任务线程退出
         int splitNumber; // 拆分页数
         public string docFormat; // 拆分文档格式
 
@@ -63,7 +64,7 @@ namespace NorneRio.Views
         #region 任务线程
         public void TaskThreadFunc()
         {
-            while (true)
+            while (!isExit)
             {
                 Monitor.Enter(taskList);
                 if (taskList.Count == 0 || busyList.Count >= 3)
@@ -291,6 +292,7 @@ namespace NorneRio.Views
         {
             if (taskList.Count == 0 && busyList.Count == 0)
             {
+                isExit = true;
                 mainTab.Children.Clear();
                 mainTab.Children.Add(new PdfHome(mainWindow, mainTab));
             }
@@ -363,8 +365,8 @@ namespace NorneRio.Views
                     {
                         try
                         {
-                            Aspose.Pdf.Document pdfDocument = new Aspose.Pdf.Document(path);
-                            pageNumber = pdfDocument.Pages.Count;
+                            using (Aspose.Pdf.Document pdfDocument = new Aspose.Pdf.Document(path))
+                                pageNumber = pdfDocument.Pages.Count;
                         }
                         catch (Exception)
                         {
@@ -565,6 +567,10 @@ namespace NorneRio.Views
         private void Button_Drop(object sender, DragEventArgs e)
         {
             string[] pathList = (string[])e.Data.GetData(DataFormats.FileDrop);
+            if (pathList == null)
+            {
+                return;
+            }
             int flag = 0;
             foreach (string path in pathList)
             {
@@ -578,8 +584,8 @@ namespace NorneRio.Views
                     int pageNumber = 0;
                     try
                     {
-                        Aspose.Pdf.Document pdfDocument = new Aspose.Pdf.Document(path);
-                        pageNumber = pdfDocument.Pages.Count;
+                        using (Aspose.Pdf.Document pdfDocument = new Aspose.Pdf.Document(path))
+                            pageNumber = pdfDocument.Pages.Count;
                     }
                     catch (Exception)
                     {

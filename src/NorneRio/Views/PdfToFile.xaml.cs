@@ -28,6 +28,7 @@ namespace NorneRio.Views
         private List<UserTask> busyList = new List<UserTask>();
 
         private int seq;
+        private bool isExit;
 
         public string docFormat;
 
@@ -80,7 +81,7 @@ namespace NorneRio.Views
 
         public void TaskThreadFunc()
         {
-            while (true)
+            while (!isExit)
             {
                 Monitor.Enter(taskList);
                 if (taskList.Count == 0 || busyList.Count >= 3)
@@ -115,6 +116,7 @@ namespace NorneRio.Views
         private void Btn_Back_Click(object sender, RoutedEventArgs e)
         {
             if(taskList.Count == 0 && busyList.Count == 0){
+                isExit = true;
                 mainTab.Children.Clear();
                 mainTab.Children.Add(new PdfHome(mainWindow, mainTab));
             }
@@ -186,8 +188,8 @@ namespace NorneRio.Views
                         int pageSum = 0;
                         try
                         {
-                            Aspose.Pdf.Document doc = new Aspose.Pdf.Document(filePath);
-                            pageSum = doc.Pages.Count();
+                            using (Aspose.Pdf.Document doc = new Aspose.Pdf.Document(filePath))
+                                pageSum = doc.Pages.Count();
                         }
                         catch (Exception)
                         {
@@ -697,8 +699,8 @@ namespace NorneRio.Views
                     int pageSum = 0;
                     try
                     {
-                        Aspose.Pdf.Document doc = new Aspose.Pdf.Document(filePath);
-                        pageSum = doc.Pages.Count();
+                        using (Aspose.Pdf.Document doc = new Aspose.Pdf.Document(filePath))
+                            pageSum = doc.Pages.Count();
                     }
                     catch (Exception)
                     {

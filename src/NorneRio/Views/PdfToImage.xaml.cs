@@ -23,6 +23,7 @@ namespace NorneRio.Views
         private List<UserTask> busyList = new List<UserTask>();
         // 编号
         private int seq;
+        private bool isExit;
         public string docFormat;
 
         public PdfToImage(MainWindow mainWindow, object obj)
@@ -55,7 +56,7 @@ namespace NorneRio.Views
 
         public void TaskThreadFunc()
         {
-            while(true)
+            while(!isExit)
             {
                 Monitor.Enter(taskList);
                 if(taskList.Count == 0 || busyList.Count >= 3)
@@ -280,6 +281,7 @@ namespace NorneRio.Views
 		{
             if (taskList.Count == 0 && busyList.Count == 0)
             {
+                this.isExit = true;
                 this.mainTab.Children.Clear();
                 this.mainTab.Children.Add(new Views.PdfHome(this.mainWindow, this.mainTab));
             }
@@ -393,7 +395,8 @@ namespace NorneRio.Views
                     {
                         try
                         {
-                            totalPage = new Aspose.Pdf.Document(item).Pages.Count;
+                            using (Aspose.Pdf.Document doc = new Aspose.Pdf.Document(item))
+                                totalPage = doc.Pages.Count;
                         }
                         catch (Exception)
                         {
@@ -556,7 +559,8 @@ namespace NorneRio.Views
                     validFile += 1;
                     try
                     {
-                        totalPage = new Aspose.Pdf.Document(item).Pages.Count;
+                        using (Aspose.Pdf.Document doc = new Aspose.Pdf.Document(item))
+                            totalPage = doc.Pages.Count;
                     }
                     catch (Exception)
                     {

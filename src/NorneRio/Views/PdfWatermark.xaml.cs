@@ -22,6 +22,7 @@ namespace NorneRio.Views
         private MainWindow mainWindow;
         private Grid mainTab;
         private int seq;
+        private bool isExit;
         private List<UserFileInfo> fileList = new List<UserFileInfo>();
 
         private List<UserTask> taskList = new List<UserTask>();
@@ -66,7 +67,7 @@ namespace NorneRio.Views
         /// </summary>
         public void TaskThreadFunc()
         {
-            while (true)
+            while (!isExit)
             {
                 Monitor.Enter(taskList);
                 if (taskList.Count == 0 || busyList.Count >= 3)
@@ -296,6 +297,7 @@ namespace NorneRio.Views
         {
             if (taskList.Count == 0 && busyList.Count == 0)
             {
+                isExit = true;
                 mainTab.Children.Clear();
                 mainTab.Children.Add(new PdfHome(this.mainWindow, mainTab));
             }
@@ -376,8 +378,8 @@ namespace NorneRio.Views
                     {
                         try
                         {
-                            Aspose.Pdf.Document pdf = new Aspose.Pdf.Document(file);
-                            pageCount = pdf.Pages.Count;
+                            using (Aspose.Pdf.Document pdf = new Aspose.Pdf.Document(file))
+                                pageCount = pdf.Pages.Count;
                         }
                         catch (Exception)
                         {
@@ -638,8 +640,8 @@ namespace NorneRio.Views
                     int pageCount = 0;
                     try
                     {
-                        Aspose.Pdf.Document pdf = new Aspose.Pdf.Document(file);
-                        pageCount = pdf.Pages.Count();
+                        using (Aspose.Pdf.Document pdf = new Aspose.Pdf.Document(file))
+                            pageCount = pdf.Pages.Count();
                     }
                     catch (Exception)
                     {
